@@ -425,7 +425,7 @@ namespace Priratix
 		/// </summary>
 		public static void ClearCache()
 		{
-			string cachePath = Application.temporaryCachePath + "/assetBundles/";
+			string cachePath = UnityEngine.Application.temporaryCachePath + "/assetBundles/";
 			if (System.IO.Directory.Exists(cachePath))
 			{
 				System.IO.Directory.Delete(cachePath, true);
@@ -452,7 +452,7 @@ namespace Priratix
 			{
 				throw new KeyNotFoundException("アセットバンドル: " + name + " が見つかりません.");
 			}
-			string filename =  Application.temporaryCachePath + "/assetBundles/" + name;
+			string filename =  UnityEngine.Application.temporaryCachePath + "/assetBundles/" + name;
 			filename = filename.Replace('/', Path.DirectorySeparatorChar);
 			if (File.Exists(filename))
 			{
@@ -499,7 +499,7 @@ namespace Priratix
 			var name = RemapVariantName(key + ".unity3d");
 			var info = s_manifest[name];
 
-			var filename =  Application.temporaryCachePath + "/assetBundles/" + name;
+			var filename =  UnityEngine.Application.temporaryCachePath + "/assetBundles/" + name;
 			filename = filename.Replace('/', Path.DirectorySeparatorChar);
 
 			var dir = Path.GetDirectoryName(filename);

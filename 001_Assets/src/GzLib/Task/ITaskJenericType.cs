@@ -1,0 +1,9 @@
+namespace Priratix
+{
+    /// <summary>
+    /// 結果を返すタスク.
+    /// </summary>
+    public interface ITask<out T> : ITask, IAction<T>
+    {
+    }
+}

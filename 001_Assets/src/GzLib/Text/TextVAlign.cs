@@ -1,0 +1,12 @@
+namespace Priratix
+{
+    /// <summary>
+    /// テキストの垂直方向の配置.
+    /// </summary>
+    public enum TextVAlign
+    {
+        Top,
+        Middle,
+        Bottom,
+    }
+}

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's AssetBundle and TextAsset. A bundle here is a zip of asset files; an
 // asset's name is its file name without the extension. .json/.txt/.bytes files are TextAssets; an asset
-// of any other kind is missing art and loads as a blank object of the asked type.
+// of any other kind is missing art and loads as a blank object of the asked type; .prefab files are views
+// (ViewReader).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,10 +37,47 @@ namespace UnityEngine
         public Object[] allAssets { get { return asset == null ? new Object[0] : new[] { asset }; } }
     }
 
-    public class AssetBundle : Object
+    /// <summary>Turns one asset file into an asset of the asked type.</summary>
+    internal static class AssetFiles
     {
         static readonly string[] TextExtensions = { ".json", ".txt", ".bytes" };
 
+        /// <summary>Null when the file is not an asset of that type.</summary>
+        /// <param name="siblings">Finds the other assets beside this one (for a view's references).</param>
+        /// <param name="byName">Asked for by name: missing art then also stands in for a GameObject.</param>
+        public static Object Create(string path, byte[] data, Type type, Func<string, Type, Object> siblings, bool byName)
+        {
+            var ext = Path.GetExtension(path).ToLowerInvariant();
+            var name = Path.GetFileNameWithoutExtension(path);
+            Object asset;
+            if (TextExtensions.Contains(ext))
+            {
+                if (!type.IsAssignableFrom(typeof(TextAsset))) { return null; }
+                asset = new TextAsset(data);
+            }
+            else if (ext == ".prefab")
+            {
+                if (!type.IsAssignableFrom(typeof(GameObject)) && !typeof(Component).IsAssignableFrom(type)) { return null; }
+                var view = ViewReader.Read(data, name, siblings);
+                return type.IsAssignableFrom(typeof(GameObject)) ? view : (Object)view.GetComponent(type);
+            }
+            else if (type == typeof(GameObject) && byName)
+            {
+                asset = new GameObject(name, true);
+            }
+            else
+            {
+                // Missing art: a blank object of the asked type.
+                if (type == typeof(Object) || type.IsAbstract || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) { return null; }
+                asset = (Object)Activator.CreateInstance(type, true);
+            }
+            asset.name = name;
+            return asset;
+        }
+    }
+
+    public class AssetBundle : Object
+    {
         /// <summary>Asset file path in the zip → its bytes.</summary>
         readonly Dictionary<string, byte[]> m_files;
         readonly Dictionary<string, Object> m_loaded = new Dictionary<string, Object>();
@@ -72,8 +110,6 @@ namespace UnityEngine
             }
         }
 
-        public static AssetBundle LoadFromFile(string path) { return LoadFromMemory(File.ReadAllBytes(path)); }
-
         public string[] GetAllAssetNames() { return m_files.Keys.Select(k => k.ToLowerInvariant()).ToArray(); }
 
         public bool Contains(string name) { return FindPath(name) != null; }
@@ -83,21 +119,15 @@ namespace UnityEngine
         public Object LoadAsset(string name, Type type)
         {
             var path = FindPath(name);
-            return path == null ? null : Load(path, type);
+            return path == null ? null : Load(path, type, true);
         }
 
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return new AssetBundleRequest(LoadAsset(name, typeof(T))); }
 
-        public AssetBundleRequest LoadAssetAsync(string name, Type type) { return new AssetBundleRequest(LoadAsset(name, type)); }
-
-        public T[] LoadAllAssets<T>() where T : Object { return LoadAllAssets(typeof(T)).Cast<T>().ToArray(); }
-
-        public Object[] LoadAllAssets(Type type)
+        public T[] LoadAllAssets<T>() where T : Object
         {
-            return m_files.Keys.Select(p => Load(p, type)).Where(a => a != null).ToArray();
+            return m_files.Keys.Select(p => Load(p, typeof(T), false)).Where(a => a != null).Cast<T>().ToArray();
         }
-
-        public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
 
         public void Unload(bool unloadAllLoadedObjects)
         {
@@ -116,34 +146,16 @@ namespace UnityEngine
                 || string.Equals(Path.GetFileName(p), name, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>Loads one asset as the asked type; null when the file is not of that kind.</summary>
-        Object Load(string path, Type type)
+        Object Load(string path, Type type, bool byName)
         {
             var key = path + "|" + type.FullName;
             Object asset;
-            if (m_loaded.TryGetValue(key, out asset)) { return asset; }
-            var ext = Path.GetExtension(path).ToLowerInvariant();
-            if (TextExtensions.Contains(ext))
+            if (!m_loaded.TryGetValue(key, out asset) || !asset)
             {
-                if (!type.IsAssignableFrom(typeof(TextAsset))) { return null; }
-                asset = new TextAsset(m_files[path]);
+                asset = AssetFiles.Create(path, m_files[path], type, LoadAsset, byName);
+                if (asset != null) { m_loaded[key] = asset; }
             }
-            else
-            {
-                asset = CreateAsset(ext, m_files[path], type);
-                if (asset == null) { return null; }
-            }
-            asset.name = Path.GetFileNameWithoutExtension(path);
-            m_loaded[key] = asset;
             return asset;
-        }
-
-        /// <summary>Missing art: an empty file gives a blank object of the asked type.</summary>
-        static Object CreateAsset(string ext, byte[] data, Type type)
-        {
-            if (type == typeof(Object) || type.IsAbstract || typeof(Component).IsAssignableFrom(type)) { return null; }
-            if (type == typeof(GameObject)) { return new GameObject(string.Empty, true); }
-            return (Object)Activator.CreateInstance(type, true);
         }
     }
 }

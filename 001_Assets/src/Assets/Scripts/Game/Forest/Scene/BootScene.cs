@@ -77,6 +77,11 @@ namespace Forest
             var settings = new AssetBundleSettings();
 
             var baseURI = BASE_URI;
+            var baseURISetting = Resources.Load<TextAsset>("AssetBundleBaseURI");
+            if (baseURISetting != null)
+            {
+                baseURI = baseURISetting.text.Trim();
+            }
             if (!baseURI.EndsWith("/"))
             {
                 baseURI += "/";

@@ -61,6 +61,11 @@ namespace UnityEngine
                 var view = ViewReader.Read(data, name, siblings);
                 return type.IsAssignableFrom(typeof(GameObject)) ? view : (Object)view.GetComponent(type);
             }
+            else if (ext == ".asset")
+            {
+                asset = ViewReader.ReadAsset(data, name, siblings);
+                if (!type.IsInstanceOfType(asset)) { return null; }
+            }
             else if (type == typeof(GameObject) && byName)
             {
                 asset = new GameObject(name, true);

@@ -15,8 +15,7 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
-        /// <summary>Without a type, a text file loads as a TextAsset and a view as a GameObject.</summary>
-        public static Object Load(string path) { return Load(path, typeof(TextAsset)) ?? Load(path, typeof(GameObject)); }
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
 
         public static Object Load(string path, Type type)
         {

@@ -11,6 +11,8 @@
 //   GameObject, or its component of the field's type; else the name of an asset beside the view (same
 //   bundle or Resources folder); lists and arrays as JSON arrays; any other class as an object of its fields.
 // The tree is an asset: it enters the scene (Awake, OnEnable) only when instantiated, with every field set.
+// A data asset (.asset: a ScriptableObject, an AudioMixer ...) is { "type": "...", "fields": { ... } } with the
+// same field values; its references name assets beside it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -44,6 +46,27 @@ namespace UnityEngine
                     s_context = null;
                 }
                 return root;
+            }
+        }
+
+        /// <summary>A data asset: an object of the named type with its fields set.</summary>
+        public static Object ReadAsset(byte[] json, string name, Func<string, Type, Object> assets)
+        {
+            using (var doc = JsonDocument.Parse(json))
+            {
+                var asset = (Object)Activator.CreateInstance(FindType(Str(doc.RootElement, "type"), typeof(Object)), true);
+                asset.name = name;
+                JsonElement fields;
+                s_context = new Context { Root = new GameObject(name, true), Assets = assets };
+                try
+                {
+                    if (doc.RootElement.TryGetProperty("fields", out fields)) { SetFields(asset, fields); }
+                }
+                finally
+                {
+                    s_context = null;
+                }
+                return asset;
             }
         }
 
@@ -91,16 +114,17 @@ namespace UnityEngine
             return node.TryGetProperty(key, out e) ? e.GetString() : null;
         }
 
-        /// <summary>A component type by full name, or by short name when only one Component type has it.</summary>
-        internal static Type FindType(string name)
+        /// <summary>A component (or asset) type by full name, or by short name when only one such type has it.</summary>
+        internal static Type FindType(string name, Type baseType = null)
         {
+            baseType = baseType ?? typeof(Component);
             Type type;
             if (s_types.TryGetValue(name, out type)) { return type; }
             try { Assembly.Load("Assembly-CSharp"); } catch (Exception) { }
             var all = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a =>
             {
                 try { return a.GetTypes(); } catch (ReflectionTypeLoadException ex) { return ex.Types.Where(t => t != null).ToArray(); }
-            }).Where(t => typeof(Component).IsAssignableFrom(t)).ToArray();
+            }).Where(t => baseType.IsAssignableFrom(t)).ToArray();
             var matches = all.Where(t => t.FullName == name).ToArray();
             if (matches.Length == 0) { matches = all.Where(t => t.Name == name).ToArray(); }
             if (matches.Length != 1) { throw new InvalidOperationException("View: component type '" + name + "' " + (matches.Length == 0 ? "not found" : "is ambiguous")); }

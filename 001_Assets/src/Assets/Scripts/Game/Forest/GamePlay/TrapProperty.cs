@@ -2,7 +2,6 @@ using System;
 using Priratix;
 
 #if DEBUG
-using Gz.Resource;
 #endif
 
 namespace Forest

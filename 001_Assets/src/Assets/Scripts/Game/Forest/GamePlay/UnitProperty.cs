@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Priratix;
-using Gz.Util;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,0 +1,126 @@
+// Stand-in for the Unity engine's audio (AudioClip, AudioSource, UnityEngine.Audio.AudioMixer and its groups
+// and snapshots). There is no audio device: a source keeps its play state on the frame clock (Time.unscaledTime),
+// and a mixer keeps its exposed parameters.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Audio;
+
+namespace UnityEngine
+{
+    /// <summary>A clip of silence; missing art loads as one second long.</summary>
+    public class AudioClip : Object
+    {
+        public float length { get; private set; } = 1f;
+        public int samples { get; private set; } = 44100;
+        public int channels { get; private set; } = 1;
+        public int frequency { get; private set; } = 44100;
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, length = (float)lengthSamples / frequency };
+        }
+    }
+
+    public class AudioSource : Behaviour
+    {
+        float m_startTime;
+        bool m_playing;
+        bool m_paused;
+
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool mute { get; set; }
+        public AudioMixerGroup outputAudioMixerGroup { get; set; }
+
+        /// <summary>The last PlayOneShot, for the host's and tests' eyes.</summary>
+        public AudioClip lastOneShot { get; private set; }
+        public float lastOneShotVolume { get; private set; }
+
+        public bool isPlaying
+        {
+            get
+            {
+                if (!m_playing || m_paused || clip == null) { return false; }
+                if (Time.unscaledTime < m_startTime) { return true; }
+                return loop || Time.unscaledTime < m_startTime + clip.length;
+            }
+        }
+
+        public void Play() { PlayDelayed(0f); }
+
+        public void PlayDelayed(float delay)
+        {
+            m_startTime = Time.unscaledTime + delay;
+            m_playing = true;
+            m_paused = false;
+        }
+
+        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
+        {
+            lastOneShot = clip;
+            lastOneShotVolume = volumeScale;
+        }
+
+        public void Stop() { m_playing = false; m_paused = false; }
+
+        public void Pause() { m_paused = true; }
+
+        public void UnPause() { m_paused = false; }
+    }
+}
+
+namespace UnityEngine.Audio
+{
+    /// <summary>A mixer asset (.asset: groups, snapshots and exposed parameters by name).</summary>
+    public class AudioMixer : Object
+    {
+        List<string> groups = new List<string>();
+        List<string> snapshots = new List<string>();
+        List<string> exposedParameters = new List<string>();
+        readonly Dictionary<string, float> m_values = new Dictionary<string, float>();
+        List<AudioMixerGroup> m_groups;
+
+        /// <summary>The snapshot last transitioned to.</summary>
+        public string currentSnapshot { get; internal set; }
+
+        public AudioMixerGroup[] FindMatchingGroups(string subPath)
+        {
+            if (m_groups == null) { m_groups = groups.Select(g => new AudioMixerGroup { name = g, audioMixer = this }).ToList(); }
+            return m_groups.Where(g => g.name.Contains(subPath ?? string.Empty)).ToArray();
+        }
+
+        public AudioMixerSnapshot FindSnapshot(string name)
+        {
+            return snapshots.Contains(name) ? new AudioMixerSnapshot { name = name, audioMixer = this } : null;
+        }
+
+        public bool SetFloat(string name, float value)
+        {
+            if (!exposedParameters.Contains(name)) { return false; }
+            m_values[name] = value;
+            return true;
+        }
+
+        public bool GetFloat(string name, out float value)
+        {
+            value = 0f;
+            if (!exposedParameters.Contains(name)) { return false; }
+            m_values.TryGetValue(name, out value);
+            return true;
+        }
+    }
+
+    public class AudioMixerGroup : Object
+    {
+        public AudioMixer audioMixer { get; internal set; }
+    }
+
+    public class AudioMixerSnapshot : Object
+    {
+        public AudioMixer audioMixer { get; internal set; }
+
+        public void TransitionTo(float timeToReach) { audioMixer.currentSnapshot = name; }
+    }
+}

@@ -31,6 +31,28 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public static Camera main { get { return FindObjectOfType<Camera>(); } }
+
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5f;
+        public float fieldOfView { get; set; } = 60f;
+        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+        public float nearClipPlane { get; set; } = 0.3f;
+
+        /// <summary>Pixels on the screen (Screen.width x Screen.height); z is the distance from the camera.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            var v = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            var halfHeight = orthographic ? orthographicSize : Mathf.Max(v.z, 1e-5f) * (float)System.Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
+            var halfWidth = halfHeight * Screen.width / Screen.height;
+            return new Vector3((v.x / halfWidth + 1f) / 2f * Screen.width, (v.y / halfHeight + 1f) / 2f * Screen.height, v.z);
+        }
+    }
+
+    /// <summary>The device's screen: a portrait phone.</summary>
+    public static class Screen
+    {
+        public static int width { get { return 640; } }
+        public static int height { get { return 1136; } }
     }
 
     public class Sprite : Object { }

@@ -12,11 +12,18 @@ namespace Priratix
         /// <summary>
         /// ミリ秒単位の UNIX 時刻から端末の地方時を作る. null なら null.
         /// </summary>
-        public static DateTime? CreateFromNullableMillisecondUnixTimestamp(long? milliseconds) {
+        public static DateTime? CreateFromNullableMillisecondUnixTimestamp(this long? milliseconds) {
             if (milliseconds == null) {
                 return null;
             }
-            return UnixEpoch.AddMilliseconds(milliseconds.Value).ToLocalTime();
+            return milliseconds.Value.CreateFromMillisecondUnixTimestamp();
+        }
+
+        /// <summary>
+        /// ミリ秒単位の UNIX 時刻から端末の地方時を作る.
+        /// </summary>
+        public static DateTime CreateFromMillisecondUnixTimestamp(this long milliseconds) {
+            return UnixEpoch.AddMilliseconds(milliseconds).ToLocalTime();
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using KiiCorp.Cloud.Storage;
 using Priratix;
-using Priratix.Chain;
 using JsonOrg;
 
 namespace Forest {

@@ -1,0 +1,60 @@
+// Stand-in for Unity UI (UnityEngine.UI Text, Selectable, Button, Canvas, CanvasGroup): widgets as plain data.
+// A tap is Button.onClick.Invoke(), done by the host (Player) for a Button that is active and interactable.
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public class Text : Graphic
+    {
+        public string text { get; set; } = string.Empty;
+        public int fontSize { get; set; } = 14;
+        public Font font { get; set; }
+        public bool supportRichText { get; set; } = true;
+        public float preferredHeight { get { return fontSize * 1.2f * (text.Split('\n').Length); } }
+        public float preferredWidth { get { return fontSize * text.Length; } }
+    }
+
+    public class Selectable : Behaviour
+    {
+        public bool interactable { get; set; } = true;
+
+        /// <summary>Shown and answering taps.</summary>
+        public bool IsInteractable() { return interactable && isActiveAndEnabled; }
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+    }
+
+    public class Canvas : Behaviour
+    {
+        public int sortingOrder { get; set; }
+    }
+
+    public class CanvasScaler : Behaviour
+    {
+        public Vector2 referenceResolution { get; set; } = new Vector2(640f, 1136f);
+    }
+
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+    }
+}
+
+namespace UnityEngine
+{
+    public class Font : Object { }
+
+    public class Light : Behaviour
+    {
+        public Color color { get; set; } = Color.white;
+        public float intensity { get; set; } = 1f;
+        public float shadowStrength { get; set; } = 1f;
+    }
+}

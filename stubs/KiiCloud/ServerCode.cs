@@ -1,6 +1,7 @@
 // Stand-in for the game's server code on Kii Cloud (the function "main", 12 commands) and for Kii's user
 // accounts. It keeps each user's data in a JSON file under EngineHost.DataPath/kii-server, and takes costs
-// and rewards from the game's own property sheets (the property bundle folder). Contract: the request
+// and rewards from the game's own property sheets (the property bundle folder). A new user starts with the
+// princess units; the free gacha "first" draws distinct units. Contract: the request
 // { cmd, sv, sid, av, seq, dev, ev, params } and the answer { result, message, timestamp, commandTime,
 // maintenanceBegin, maintenanceEnd, userData (version 5), returnValues } of ExecuteServerCodeCommand.
 using System;
@@ -187,6 +188,7 @@ namespace KiiCorp.Cloud.Storage
                 case "Create":
                     user.timestamp = user.apLastUpdateTime = user.lastLoginTime = user.loginSeriesBeginTime = Now;
                     user.apAtLastUpdate = MaxAp(user);
+                    foreach (var princess in Sheet("unit").Where(u => u.GetProperty("class").GetString() == "princess")) { Join(user, princess.GetProperty("symbol").GetString()); }
                     user.sessionID = Guid.NewGuid().ToString("N");
                     return values.Put("sessionID", user.sessionID);
                 case "Login":
@@ -265,11 +267,12 @@ namespace KiiCorp.Cloud.Storage
                 && (!first || (u.TryGetProperty("firstGacha", out var f) && f.GetBoolean()))).ToList();
             if (candidates.Count == 0) { throw new Failure(Result.InternalError, "no unit to draw"); }
             var drawn = new JsonArray();
-            for (int i = 0; i < gacha.GetProperty("count").GetInt32(); ++i)
+            for (int i = 0; i < gacha.GetProperty("count").GetInt32() && candidates.Count > 0; ++i)
             {
                 var total = candidates.Sum(u => weights[Rarity(u)]);
                 var pick = s_random.Next(total);
                 var unit = candidates.First(u => (pick -= weights[Rarity(u)]) < 0);
+                if (first) { candidates.Remove(unit); }
                 Join(user, unit.GetProperty("symbol").GetString());
                 drawn.Put(unit.GetProperty("shortName").GetString());
             }

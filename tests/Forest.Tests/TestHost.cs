@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Threading;
+using KiiCorp.Cloud.Unity;
 using Priratix;
 using UnityEngine;
 using Xunit;
@@ -8,7 +12,7 @@ using Xunit;
 
 namespace Forest.Tests
 {
-    /// <summary>A fresh engine with its own data folder, and the Application object as the scene holds it.</summary>
+    /// <summary>A fresh engine with its own data folder, and the scene objects as the player sets them up.</summary>
     public static class TestHost
     {
         public static void Reset()
@@ -16,6 +20,9 @@ namespace Forest.Tests
             EngineHost.Reset();
             EngineHost.DataPath = Path.Combine(Path.GetTempPath(), "forest-tests", Guid.NewGuid().ToString("N"));
             TaskManager.Default = new TaskManager("Test");
+            var fields = typeof(AssetBundleManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic);
+            Array.Find(fields, f => f.Name == "s_manifest").SetValue(null, null);
+            Array.Find(fields, f => f.Name == "s_uriLookupTable").SetValue(null, null);
         }
 
         /// <summary>Creates Priratix.Application with the IApplication component T, like the scene's loading does.</summary>
@@ -28,6 +35,118 @@ namespace Forest.Tests
             go.AddComponent<Priratix.Application>();
             go.SetActive(true);
             return app;
+        }
+
+        /// <summary>The game's own bundle folder.</summary>
+        public static string Bundles
+        {
+            get
+            {
+                for (var dir = new DirectoryInfo(AppContext.BaseDirectory); ; dir = dir.Parent)
+                {
+                    var folder = Path.Combine(dir.FullName, "001_Assets", "src", "Assets", "AssetBundles");
+                    if (Directory.Exists(folder)) { return folder; }
+                }
+            }
+        }
+
+        public static Forest.AssetServer.AssetServer StartAssetServer(string root)
+        {
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            var port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            var server = new Forest.AssetServer.AssetServer(root, port);
+            server.Start();
+            return server;
+        }
+
+        /// <summary>
+        /// Runs body as the root scene of a fresh player: the scene objects (GlobalView, Kii, PushManager, AdsManager),
+        /// Application, and the asset manager initialised against the asset server on the shipped bundles.
+        /// </summary>
+        public static void Run(Func<Scene, IEnumerable<IAction>> body, int maxFrames = 5000)
+        {
+            using (var server = StartAssetServer(Bundles))
+            {
+                RunWith(server.BaseUri, body, maxFrames);
+            }
+        }
+
+        static void RunWith(string baseUri, Func<Scene, IEnumerable<IAction>> body, int maxFrames)
+        {
+            Reset();
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GlobalView"));
+            new GameObject("Kii", typeof(KiiInitializeBehaviour));
+            new GameObject("PushManager", typeof(KiiPushPlugin), typeof(PushManager));
+            new GameObject("AdsManager", typeof(AdsManager));
+            UserDataManager.Instance.Initialize();
+            ScriptedApplication.Error = null;
+            ScriptedApplication.Body = scene => Initialized(scene, baseUri, body);
+            var go = new GameObject("Application");
+            go.SetActive(false);
+            go.AddComponent<ScriptedApplication>();
+            go.AddComponent<Priratix.Application>();
+            go.SetActive(true);
+            var finished = EngineHost.RunUntil(() => { Thread.Sleep(1); return EngineHost.QuitRequested || ScriptedApplication.Error != null; }, maxFrames);
+            if (ScriptedApplication.Error != null) { throw new Exception("scene failed", ScriptedApplication.Error); }
+            Assert.True(finished, "the scene did not finish");
+        }
+
+        static IEnumerable<IAction> Initialized(Scene scene, string baseUri, Func<Scene, IEnumerable<IAction>> body)
+        {
+            var init = AssetBundleManager.Initialize(new AssetBundleSettings(baseUri, 1, null));
+            yield return init;
+            Assert.True(init.Result);
+            foreach (var action in body(scene)) { yield return action; }
+        }
+
+        /// <summary>Loads the property sheets and every message sheet, as MainScene does.</summary>
+        public static IEnumerable<IAction> LoadData(Scene scene)
+        {
+            yield return MessageManager.Instance.Initialize(scene);
+            yield return PropertyManager.Instance.Initialize(scene);
+            yield return scene.LoadAssetBundles("message/units", "message/levels", "message/dialog", "message/scenario", "message/regulations", "message/tweet", "se", "bgm");
+            yield return MessageManager.Instance.AddMessages<MessageAttributeSet>("message/units", "units_message");
+            yield return MessageManager.Instance.AddMessages<MessageAttributeSet>("message/levels", "levels_message");
+            yield return MessageManager.Instance.AddMessages<MessageAttributeSet>("message/dialog", "dialogs");
+            yield return MessageManager.Instance.AddMessages<MessageAttributeSet>("message/dialog", "tutorials_message");
+            yield return MessageManager.Instance.AddMessages<ScenarioMessageAttributeSet>("message/scenario", "scenario");
+            yield return MessageManager.Instance.AddMessages<MessageAttributeSet>("message/regulations", "regulations");
+            yield return MessageManager.Instance.AddMessages<MessageAttributeSet>("message/tweet", "tweet");
+        }
+
+        class ScriptedApplication : MonoBehaviour, IApplication
+        {
+            public static Func<Scene, IEnumerable<IAction>> Body;
+            public static Exception Error;
+
+            public Scene CreateRootScene() { return new ScriptedScene(); }
+
+            class ScriptedScene : SceneBase
+            {
+                public override string Name { get { return "Test"; } }
+
+                protected override IEnumerable<IAction> Main()
+                {
+                    var e = Body(this).GetEnumerator();
+                    while (true)
+                    {
+                        IAction current;
+                        try
+                        {
+                            if (!e.MoveNext()) { yield break; }
+                            current = e.Current;
+                        }
+                        catch (Exception ex)
+                        {
+                            Error = ex;
+                            yield break;
+                        }
+                        yield return current;
+                    }
+                }
+            }
         }
     }
 }

@@ -77,6 +77,7 @@ namespace Forest {
                 yield break;
             }
             this.user = login.UserData;
+            PushManager.instance.RegisterPush();
         }
 
         // ユーザー登録
@@ -95,6 +96,7 @@ namespace Forest {
             PlayerPrefs.SetString("accessToken", KiiUser.AccessToken);
             SaveDataManager.Instance.Initialize();
             this.user = registration.UserData;
+            PushManager.instance.RegisterPush();
         }
     }
 }

@@ -64,15 +64,7 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.Advance();
-            var behaviours = LiveBehaviours();
-            foreach (var b in behaviours)
-            {
-                if (!b.m_started && Runs(b))
-                {
-                    b.m_started = true;
-                    Message(b, "Start");
-                }
-            }
+            var behaviours = StartNew();
             foreach (var b in behaviours) { if (Runs(b)) { Message(b, "Update"); } }
             foreach (var b in behaviours)
             {
@@ -83,6 +75,8 @@ namespace UnityEngine
                 }
                 RunInvokes(b);
             }
+            // What Update created gets its Start, then LateUpdate, in the same frame.
+            behaviours = StartNew();
             foreach (var b in behaviours) { if (Runs(b)) { Message(b, "LateUpdate"); } }
             foreach (var b in behaviours) { if (Runs(b)) { Message(b, "OnGUI"); } }
             if (GUIPass != null) { GUIPass(); }
@@ -113,6 +107,20 @@ namespace UnityEngine
                 Frame();
             }
             return condition();
+        }
+
+        static List<MonoBehaviour> StartNew()
+        {
+            var behaviours = LiveBehaviours();
+            foreach (var b in behaviours)
+            {
+                if (!b.m_started && Runs(b))
+                {
+                    b.m_started = true;
+                    Message(b, "Start");
+                }
+            }
+            return behaviours;
         }
 
         static bool Runs(MonoBehaviour b)

@@ -20,6 +20,7 @@ namespace Forest.Tests
             EngineHost.Reset();
             EngineHost.DataPath = Path.Combine(Path.GetTempPath(), "forest-tests", Guid.NewGuid().ToString("N"));
             TaskManager.Default = new TaskManager("Test");
+            ClientTime.SourceTime = null;
             var fields = typeof(AssetBundleManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic);
             Array.Find(fields, f => f.Name == "s_manifest").SetValue(null, null);
             Array.Find(fields, f => f.Name == "s_uriLookupTable").SetValue(null, null);

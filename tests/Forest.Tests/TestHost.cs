@@ -63,7 +63,7 @@ namespace Forest.Tests
         }
 
         /// <summary>
-        /// Runs body as the root scene of a fresh player: the scene objects (GlobalView, Kii, PushManager, AdsManager),
+        /// Runs body as the root scene of a fresh player: the scene objects (GlobalView, Kii, PushManager),
         /// Application, and the asset manager initialised against the asset server on the shipped bundles.
         /// </summary>
         public static void Run(Func<Scene, IEnumerable<IAction>> body, int maxFrames = 5000)
@@ -80,7 +80,6 @@ namespace Forest.Tests
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GlobalView"));
             new GameObject("Kii", typeof(KiiInitializeBehaviour));
             new GameObject("PushManager", typeof(KiiPushPlugin), typeof(PushManager));
-            new GameObject("AdsManager", typeof(AdsManager));
             UserDataManager.Instance.Initialize();
             ScriptedApplication.Error = null;
             ScriptedApplication.Body = scene => Initialized(scene, baseUri, body);

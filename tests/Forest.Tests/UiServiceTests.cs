@@ -22,7 +22,9 @@ namespace Forest.Tests
         IEnumerable<IAction> Dialogs(Scene scene)
         {
             foreach (var step in TestHost.LoadData(scene)) { yield return step; }
+            yield return MessageDialog.Instance.Setup();
             var dialog = MessageDialog.Open("release_next_level", "第1章", "1-2 小道");
+            Assert.True(SoundManager.Instance.IsPlaying("open"));
             yield return null;
             Assert.Equal("第1章\n「1-2 小道」が開放されました。", DialogWindow.Find("body").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Equal("OK", DialogWindow.Find("buttons/button0/text").GetComponent<UnityEngine.UI.Text>().text);

@@ -33,7 +33,6 @@ namespace Forest.Tests
         public AssetDeliveryTests()
         {
             TestHost.Reset();
-            RestartManager();
             Write("ui/menu/readme.txt", "森のメニュー");
             Write("ui/menu/menu_home.prefab", @"{ ""name"": ""menu_home"",
                 ""components"": [ { ""type"": ""Forest.Tests.ViewMarker"", ""fields"": {
@@ -42,8 +41,7 @@ namespace Forest.Tests
             Write("ui/menu/icon.png", "");
             Write("gz/shaders/shader.txt", "shader");
             Write("dependencies.json", @"{ ""ui/menu"": [ ""gz/shaders"" ] }");
-            server = new Forest.AssetServer.AssetServer(bundles, FreePort());
-            server.Start();
+            server = TestHost.StartAssetServer(bundles);
         }
 
         public void Dispose() { server.Dispose(); }
@@ -55,22 +53,7 @@ namespace Forest.Tests
             File.WriteAllText(full, text);
         }
 
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
-        /// <summary>As after a restart of the program: the manager's static state is gone, the disk cache stays.</summary>
-        static void RestartManager()
-        {
-            var fields = typeof(AssetBundleManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic);
-            fields.Single(f => f.Name == "s_manifest").SetValue(null, null);
-            fields.Single(f => f.Name == "s_uriLookupTable").SetValue(null, null);
-        }
 
         static T Run<T>(IAction<T> action)
         {
@@ -113,7 +96,7 @@ namespace Forest.Tests
         {
             Assert.True(Initialize(server.BaseUri));
             Run(AssetBundleManager.LoadAssetBundle("gz/shaders"));
-            RestartManager();
+            TestHost.RestartAssetManager();
             Assert.True(Initialize(server.BaseUri));
             Assert.Equal(HttpResult.Success, Run(AssetBundleManager.LoadAssetBundle("gz/shaders")));
             Assert.Equal("shader", Run(AssetBundleManager.LoadAsset<TextAsset>("gz/shaders", "shader")).text);
@@ -123,8 +106,8 @@ namespace Forest.Tests
         [Fact]
         public void DeadServerMakesInitializeFail()
         {
-            Assert.False(Initialize("http://127.0.0.1:" + FreePort() + "/"));
-            RestartManager();
+            Assert.False(Initialize("http://127.0.0.1:" + TestHost.FreePort() + "/"));
+            TestHost.RestartAssetManager();
             Assert.False(Initialize(server.BaseUri + "missing/"));
         }
     }

@@ -10,15 +10,6 @@ namespace Forest.Tests
 {
     public class HttpTests
     {
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         static HttpResult Wait(HttpTextRequest request)
         {
             for (int i = 0; i < 500 && !request.IsFinished; ++i) {
@@ -30,7 +21,7 @@ namespace Forest.Tests
         [Fact]
         public void TextRequestGetsTheServedText()
         {
-            var port = FreePort();
+            var port = TestHost.FreePort();
             using (var listener = new HttpListener()) {
                 listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
                 listener.Start();
@@ -49,7 +40,7 @@ namespace Forest.Tests
         [Fact]
         public void DeadPortIsAnErrorAndASilentServerTimesOut()
         {
-            var dead = new HttpTextRequest("http://127.0.0.1:" + FreePort() + "/x", 5f);
+            var dead = new HttpTextRequest("http://127.0.0.1:" + TestHost.FreePort() + "/x", 5f);
             Assert.Equal(HttpResult.Error, Wait(dead));
             Assert.Null(dead.Text);
 

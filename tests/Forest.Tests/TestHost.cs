@@ -21,9 +21,24 @@ namespace Forest.Tests
             EngineHost.DataPath = Path.Combine(Path.GetTempPath(), "forest-tests", Guid.NewGuid().ToString("N"));
             TaskManager.Default = new TaskManager("Test");
             ClientTime.SourceTime = null;
+            RestartAssetManager();
+        }
+
+        /// <summary>As after a restart of the program: the asset manager's static state is gone, the disk cache stays.</summary>
+        public static void RestartAssetManager()
+        {
             var fields = typeof(AssetBundleManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic);
             Array.Find(fields, f => f.Name == "s_manifest").SetValue(null, null);
             Array.Find(fields, f => f.Name == "s_uriLookupTable").SetValue(null, null);
+        }
+
+        public static int FreePort()
+        {
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            var port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
         }
 
         /// <summary>Creates Priratix.Application with the IApplication component T, like the scene's loading does.</summary>
@@ -53,11 +68,7 @@ namespace Forest.Tests
 
         public static Forest.AssetServer.AssetServer StartAssetServer(string root)
         {
-            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            var server = new Forest.AssetServer.AssetServer(root, port);
+            var server = new Forest.AssetServer.AssetServer(root, FreePort());
             server.Start();
             return server;
         }

@@ -36,6 +36,7 @@ namespace UnityEngine
                 var pending = new List<Action>();
                 var root = Build(doc.RootElement, null, pending);
                 root.name = name;
+                var outer = s_context;
                 s_context = new Context { Root = root, Assets = assets };
                 try
                 {
@@ -43,7 +44,7 @@ namespace UnityEngine
                 }
                 finally
                 {
-                    s_context = null;
+                    s_context = outer;
                 }
                 return root;
             }
@@ -57,6 +58,7 @@ namespace UnityEngine
                 var asset = (Object)Activator.CreateInstance(FindType(Str(doc.RootElement, "type"), typeof(Object)), true);
                 asset.name = name;
                 JsonElement fields;
+                var outer = s_context;
                 s_context = new Context { Root = new GameObject(name, true), Assets = assets };
                 try
                 {
@@ -64,7 +66,7 @@ namespace UnityEngine
                 }
                 finally
                 {
-                    s_context = null;
+                    s_context = outer;
                 }
                 return asset;
             }
@@ -96,7 +98,7 @@ namespace UnityEngine
                     if (spec.TryGetProperty("fields", out fields))
                     {
                         var target = component;
-                        var values = fields.Clone();
+                        var values = fields;
                         pending.Add(() => SetFields(target, values));
                     }
                 }

@@ -139,9 +139,6 @@ namespace KiiCorp.Cloud.Storage
             Kii.Post(() => callback(user, null));
         }
 
-        /// <summary>Logs out (as the SDK's LogOut).</summary>
-        public static void LogOut() { CurrentUser = null; }
-
         public static KiiPushInstallation PushInstallation(bool development) { return new KiiPushInstallation(CurrentUser, development); }
     }
 

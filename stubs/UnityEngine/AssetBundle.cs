@@ -33,8 +33,6 @@ namespace UnityEngine
         internal AssetBundleRequest(Object asset) { this.asset = asset; }
 
         public Object asset { get; private set; }
-
-        public Object[] allAssets { get { return asset == null ? new Object[0] : new[] { asset }; } }
     }
 
     /// <summary>Turns one asset file into an asset of the asked type.</summary>
@@ -114,10 +112,6 @@ namespace UnityEngine
                 return null;
             }
         }
-
-        public string[] GetAllAssetNames() { return m_files.Keys.Select(k => k.ToLowerInvariant()).ToArray(); }
-
-        public bool Contains(string name) { return FindPath(name) != null; }
 
         public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
 

@@ -16,17 +16,14 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static float deltaTime { get { return FrameStep * timeScale; } }
         public static float unscaledDeltaTime { get { return FrameStep; } }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float time { get { return s_time; } }
         public static float unscaledTime { get { return s_unscaledTime; } }
-        public static int frameCount { get; private set; }
 
         /// <summary>Wall-clock seconds since the start, as on a device.</summary>
         public static float realtimeSinceStartup { get { return (float)s_clock.Elapsed.TotalSeconds; } }
 
         internal static void Advance()
         {
-            ++frameCount;
             s_time += deltaTime;
             s_unscaledTime += unscaledDeltaTime;
         }
@@ -35,24 +32,18 @@ namespace UnityEngine
         {
             s_time = 0f;
             s_unscaledTime = 0f;
-            frameCount = 0;
             timeScale = 1f;
         }
     }
 
     public static class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
-
         public static void Log(object message) { Write("Log", message); }
         public static void Log(object message, Object context) { Write("Log", message); }
-        public static void LogFormat(string format, params object[] args) { Write("Log", string.Format(format, args)); }
         public static void LogWarning(object message) { Write("Warning", message); }
         public static void LogWarning(object message, Object context) { Write("Warning", message); }
-        public static void LogWarningFormat(string format, params object[] args) { Write("Warning", string.Format(format, args)); }
         public static void LogError(object message) { Write("Error", message); }
         public static void LogError(object message, Object context) { Write("Error", message); }
-        public static void LogErrorFormat(string format, params object[] args) { Write("Error", string.Format(format, args)); }
         public static void LogException(Exception exception) { Write("Exception", exception); }
         public static void LogException(Exception exception, Object context) { Write("Exception", exception); }
 
@@ -80,10 +71,8 @@ namespace UnityEngine
         public static bool isPlaying { get { return true; } }
         public static bool isEditor { get { return false; } }
         public static string unityVersion { get { return "5.6.0f3"; } }
-        public static int targetFrameRate { get; set; }
 
         public static string temporaryCachePath { get { return Folder("cache"); } }
-        public static string persistentDataPath { get { return Folder("persistent"); } }
 
         public static void Quit() { EngineHost.Quit(); }
 

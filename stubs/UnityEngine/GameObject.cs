@@ -141,16 +141,6 @@ namespace UnityEngine
                 .ToArray();
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null) { return c; }
-            }
-            return default(T);
-        }
-
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             bool received = false;
@@ -161,14 +151,6 @@ namespace UnityEngine
             if (!received && options == SendMessageOptions.RequireReceiver)
             {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var go in SelfAndDescendants().ToArray())
-            {
-                go.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
             }
         }
 
@@ -190,11 +172,6 @@ namespace UnityEngine
                 if (found != null) { return found; }
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return EngineHost.Roots.SelectMany(r => r.SelfAndDescendants()).FirstOrDefault(go => go.tag == tag && go.activeInHierarchy);
         }
 
         internal IEnumerable<GameObject> SelfAndDescendants()

@@ -24,8 +24,6 @@ namespace UnityEngine
         }
 
         public void SetColor(string name, Color value) { m_colors[name] = value; }
-
-        public bool HasProperty(string name) { return m_colors.ContainsKey(name); }
     }
 
     public class Camera : Behaviour
@@ -36,7 +34,6 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public float nearClipPlane { get; set; } = 0.3f;
 
         /// <summary>Pixels on the screen (Screen.width x Screen.height); z is the distance from the camera.</summary>
         public Vector3 WorldToScreenPoint(Vector3 position)

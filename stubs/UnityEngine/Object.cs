@@ -137,16 +137,8 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
 
-        public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
-
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject.SendMessage(methodName, value, options); }
 
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            for (var t = transform; t != null; t = t.parent) { t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver); }
-        }
-
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject.BroadcastMessage(methodName, value, options); }
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
@@ -222,7 +214,6 @@ namespace UnityEngine
 
         public void CancelInvoke(string methodName) { m_invokes.RemoveAll(i => i.methodName == methodName); }
 
-        public bool IsInvoking(string methodName) { return m_invokes.Any(i => i.methodName == methodName); }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -300,45 +291,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public void Reset() { }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        public float time { get; set; }
-        float m_until = -1f;
-        public WaitForSecondsRealtime(float time) { this.time = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_until < 0f) { m_until = Time.realtimeSinceStartup + time; }
-                return Time.realtimeSinceStartup < m_until;
-            }
-        }
-    }
-
-    public class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting { get { return !m_predicate(); } }
-    }
-
-    public class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting { get { return m_predicate(); } }
-    }
 
     public class AsyncOperation : YieldInstruction
     {

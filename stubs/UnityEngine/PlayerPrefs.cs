@@ -64,6 +64,5 @@ namespace UnityEngine
     {
         public static string deviceModel { get { return "Forest Player"; } }
         public static string operatingSystem { get { return "Android OS 7.0 / API-24"; } }
-        public static string deviceUniqueIdentifier { get { return "forest-player"; } }
     }
 }

@@ -85,8 +85,6 @@ namespace UnityEngine
 
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
-        public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf(this); }
-
         public void SetSiblingIndex(int index)
         {
             if (m_parent == null) { return; }
@@ -109,17 +107,6 @@ namespace UnityEngine
 
         public Transform FindChild(string name) { return Find(name); }
 
-        public bool IsChildOf(Transform parent)
-        {
-            for (var t = this; t != null; t = t.m_parent) { if (t == parent) { return true; } }
-            return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (var child in m_children.ToArray()) { child.SetParent(null); }
-        }
-
         public Vector3 position
         {
             get { return m_parent == null ? localPosition : m_parent.TransformPoint(localPosition); }
@@ -137,10 +124,6 @@ namespace UnityEngine
             get { return m_parent == null ? localScale : Vector3.Scale(m_parent.lossyScale, localScale); }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-
-        public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-
         public Vector3 forward { get { return rotation * Vector3.forward; } }
 
         public Vector3 up { get { return rotation * Vector3.up; } }
@@ -155,12 +138,6 @@ namespace UnityEngine
             var local = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
         }
-
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-
-        public void Translate(Vector3 translation) { localPosition += translation; }
-
-        public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
 
         public void LookAt(Vector3 worldPosition) { rotation = Quaternion.LookRotation(worldPosition - position); }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's value types (Vector2, Vector3, Vector4, Quaternion, Color, Color32,
+// Stand-in for the Unity engine's value types (Vector2, Vector3, Quaternion, Color, Color32,
 // Rect, Mathf): the members the game calls, with real maths.
 using System;
 using System.Globalization;
@@ -31,7 +31,6 @@ namespace UnityEngine
         public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
         public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-        public static bool Approximately(float a, float b) { return Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), 1.1754944e-38f * 8f); }
     }
 
     [Serializable]
@@ -112,17 +111,6 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Vector4
-    {
-        public float x;
-        public float y;
-        public float z;
-        public float w;
-
-        public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-    }
-
-    [Serializable]
     public struct Quaternion
     {
         public float x;
@@ -168,17 +156,6 @@ namespace UnityEngine
 
         public static Quaternion Euler(Vector3 e) { return Euler(e.x, e.y, e.z); }
 
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                var sx = 2f * (w * x - y * z);
-                var ex = Math.Abs(sx) >= 1f ? Math.Sign(sx) * 90f : (float)Math.Asin(sx) * Mathf.Rad2Deg;
-                var ey = Mathf.Atan2(2f * (w * y + x * z), 1f - 2f * (x * x + y * y)) * Mathf.Rad2Deg;
-                var ez = Mathf.Atan2(2f * (w * z + x * y), 1f - 2f * (x * x + z * z)) * Mathf.Rad2Deg;
-                return new Vector3((ex + 360f) % 360f, (ey + 360f) % 360f, (ez + 360f) % 360f);
-            }
-        }
 
         public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
 

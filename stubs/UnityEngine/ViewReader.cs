@@ -6,7 +6,7 @@
 // full name or, when that is unique, its short name. Field values (fields of any visibility, or settable
 // properties) by the field's type:
 //   bool, numbers, strings; an enum by name ("A, B" for flags) or number; Color "#RRGGBB" or "#RRGGBBAA";
-//   Vector2/Vector3/Vector4/Rect as [x, y, ...]; Quaternion as Euler angles [x, y, z];
+//   Vector2/Vector3/Rect as [x, y, ...]; Quaternion as Euler angles [x, y, z];
 //   a UnityEngine.Object as a path inside the view ("." is the root, "a/b" a descendant of the root): that
 //   GameObject, or its component of the field's type; else the name of an asset beside the view (same
 //   bundle or Resources folder); lists and arrays as JSON arrays; any other class as an object of its fields.
@@ -170,7 +170,6 @@ namespace UnityEngine
             }
             if (type == typeof(Vector2)) { return new Vector2(F(v, 0), F(v, 1)); }
             if (type == typeof(Vector3)) { return new Vector3(F(v, 0), F(v, 1), F(v, 2)); }
-            if (type == typeof(Vector4)) { return new Vector4(F(v, 0), F(v, 1), F(v, 2), F(v, 3)); }
             if (type == typeof(Rect)) { return new Rect(F(v, 0), F(v, 1), F(v, 2), F(v, 3)); }
             if (type == typeof(Quaternion)) { return Quaternion.Euler(F(v, 0), F(v, 1), F(v, 2)); }
             if (typeof(Object).IsAssignableFrom(type)) { return Reference(v.GetString(), type); }

@@ -22,7 +22,6 @@ namespace UnityEngine
         long m_received;
         long m_length = -1;
         AssetBundle m_assetBundle;
-        Dictionary<string, string> m_responseHeaders = new Dictionary<string, string>();
 
         public WWW(string url) : this(url, null, null) { }
 
@@ -43,8 +42,6 @@ namespace UnityEngine
 
         /// <summary>Unity keeps its own cache here; the game keeps its own, so this is a plain download.</summary>
         public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc) { return new WWW(url); }
-
-        public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
 
         public string url { get; private set; }
 
@@ -73,8 +70,6 @@ namespace UnityEngine
                 return new UTF8Encoding(false).GetString(b).TrimStart('\uFEFF');
             }
         }
-
-        public Dictionary<string, string> responseHeaders { get { return m_responseHeaders; } }
 
         /// <summary>The downloaded bytes opened as an asset bundle, or null when they are not one.</summary>
         public AssetBundle assetBundle
@@ -121,10 +116,6 @@ namespace UnityEngine
                 }
                 using (var response = await s_client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, m_cancel.Token))
                 {
-                    foreach (var h in response.Headers.Concat(response.Content.Headers))
-                    {
-                        m_responseHeaders[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
-                    }
                     Interlocked.Exchange(ref m_length, response.Content.Headers.ContentLength ?? -1);
                     var buffer = new MemoryStream();
                     using (var stream = await response.Content.ReadAsStreamAsync(m_cancel.Token))
@@ -161,8 +152,6 @@ namespace UnityEngine
         readonly string m_hex;
 
         Hash128(string hex) { m_hex = hex; }
-
-        public bool isValid { get { return !string.IsNullOrEmpty(m_hex) && m_hex.Any(c => c != '0'); } }
 
         public static Hash128 Parse(string hashString) { return new Hash128((hashString ?? string.Empty).ToLowerInvariant()); }
 

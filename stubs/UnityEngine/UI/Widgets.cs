@@ -9,7 +9,6 @@ namespace UnityEngine.UI
         public string text { get; set; } = string.Empty;
         public int fontSize { get; set; } = 14;
         public Font font { get; set; }
-        public bool supportRichText { get; set; } = true;
         public float preferredHeight { get { return fontSize * 1.2f * (text.Split('\n').Length); } }
         public float preferredWidth { get { return fontSize * text.Length; } }
     }

@@ -63,8 +63,6 @@ public class AudioObject : MonoBehaviour
     int m_index;
     float m_volume = 1f;
 
-    public AudioItem audioItem { get { return m_item; } }
-
     /// <summary>The sub-item now playing.</summary>
     public AudioClip currentClip { get { return GetComponent<AudioSource>().clip; } }
 

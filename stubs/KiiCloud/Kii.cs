@@ -55,7 +55,6 @@ namespace KiiCorp.Cloud.Storage
 
         internal KiiServerCodeEntry(string name) { m_name = name; }
 
-        public string EntryName { get { return m_name; } }
 
         /// <summary>Runs the server code as the logged-in user.</summary>
         public void Execute(KiiServerCodeEntryArgument args, KiiServerCodeEntryCallback callback)
@@ -223,7 +222,7 @@ namespace KiiCorp.Cloud.Unity
 
         public void RegisterPush(KiiRegisterPushCallback callback)
         {
-            var token = "device-" + Math.Abs(EngineHost.DataPath.GetHashCode()).ToString("x8");
+            var token = "device-" + Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(EngineHost.DataPath)), 0, 4).ToLowerInvariant();
             Kii.Post(() => callback(token, null));
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for LitJson (JsonData, JsonMapper): the members the game calls, written from its callers.
 // Parsing is handed to System.Text.Json; JsonData is LitJson's loosely typed tree, JsonMapper.ToObject<T>
-// fills public settable properties and public fields by their names.
+// fills public settable properties and public fields by their names, JsonMapper.ToJson writes them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -42,8 +42,6 @@ namespace LitJson
         public bool IsLong { get { return m_type == JsonType.Long; } }
         public bool IsDouble { get { return m_type == JsonType.Double; } }
         public bool IsBoolean { get { return m_type == JsonType.Boolean; } }
-
-        public JsonType GetJsonType() { return m_type; }
 
         public int Count { get { return IsObject ? m_object.Count : IsArray ? m_array.Count : 0; } }
 
@@ -215,6 +213,9 @@ namespace LitJson
                 return JsonData.FromElement(doc.RootElement);
             }
         }
+
+        /// <summary>Public fields and properties by their names; the writing is handed to System.Text.Json.</summary>
+        public static string ToJson(object obj) { return JsonSerializer.Serialize(obj, obj == null ? typeof(object) : obj.GetType(), new JsonSerializerOptions { IncludeFields = true }); }
 
         public static T ToObject<T>(string json) { return (T)Convert(ToObject(json), typeof(T)); }
 

@@ -11,13 +11,10 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; private set; } = 1f;
-        public int samples { get; private set; } = 44100;
-        public int channels { get; private set; } = 1;
-        public int frequency { get; private set; } = 44100;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, length = (float)lengthSamples / frequency };
+            return new AudioClip { name = name, length = (float)lengthSamples / frequency };
         }
     }
 
@@ -34,8 +31,7 @@ namespace UnityEngine
         public bool mute { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
-        /// <summary>The last PlayOneShot, for the host's and tests' eyes.</summary>
-        public AudioClip lastOneShot { get; private set; }
+        /// <summary>The volume of the last PlayOneShot, for the host's and tests' eyes.</summary>
         public float lastOneShotVolume { get; private set; }
 
         public bool isPlaying
@@ -59,7 +55,6 @@ namespace UnityEngine
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
-            lastOneShot = clip;
             lastOneShotVolume = volumeScale;
         }
 
@@ -82,18 +77,15 @@ namespace UnityEngine.Audio
         readonly Dictionary<string, float> m_values = new Dictionary<string, float>();
         List<AudioMixerGroup> m_groups;
 
-        /// <summary>The snapshot last transitioned to.</summary>
-        public string currentSnapshot { get; internal set; }
-
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
         {
-            if (m_groups == null) { m_groups = groups.Select(g => new AudioMixerGroup { name = g, audioMixer = this }).ToList(); }
+            if (m_groups == null) { m_groups = groups.Select(g => new AudioMixerGroup { name = g }).ToList(); }
             return m_groups.Where(g => g.name.Contains(subPath ?? string.Empty)).ToArray();
         }
 
         public AudioMixerSnapshot FindSnapshot(string name)
         {
-            return snapshots.Contains(name) ? new AudioMixerSnapshot { name = name, audioMixer = this } : null;
+            return snapshots.Contains(name) ? new AudioMixerSnapshot { name = name } : null;
         }
 
         public bool SetFloat(string name, float value)
@@ -112,15 +104,10 @@ namespace UnityEngine.Audio
         }
     }
 
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer { get; internal set; }
-    }
+    public class AudioMixerGroup : Object { }
 
     public class AudioMixerSnapshot : Object
     {
-        public AudioMixer audioMixer { get; internal set; }
-
-        public void TransitionTo(float timeToReach) { audioMixer.currentSnapshot = name; }
+        public void TransitionTo(float timeToReach) { }
     }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine
         {
             public string methodName;
             public float due;
-            public float repeat;
         }
 
         const BindingFlags AllInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -146,7 +145,7 @@ namespace UnityEngine
             foreach (var inv in b.m_invokes.ToArray())
             {
                 if (inv.due > Time.time) { continue; }
-                if (inv.repeat > 0f) { inv.due += inv.repeat; } else { b.m_invokes.Remove(inv); }
+                b.m_invokes.Remove(inv);
                 Message(b, inv.methodName);
             }
         }

@@ -16,13 +16,11 @@ namespace UnityEngine
 
         public virtual string name { get { return m_name; } set { m_name = value ?? string.Empty; } }
 
-        public int GetInstanceID() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
-
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
         public override bool Equals(object other) { return this == (other as Object); }
 
-        public override int GetHashCode() { return GetInstanceID(); }
+        public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
 
         public static implicit operator bool(Object o) { return !ReferenceEquals(o, null) && !o.m_destroyed; }
 
@@ -125,7 +123,6 @@ namespace UnityEngine
 
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 
-        public bool CompareTag(string tag) { return gameObject.CompareTag(tag); }
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
 
@@ -174,8 +171,6 @@ namespace UnityEngine
 
         public bool useGUILayout { get; set; }
 
-        public static void print(object message) { Debug.Log(message); }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) { throw new ArgumentNullException("routine"); }
@@ -203,11 +198,9 @@ namespace UnityEngine
 
         public void StopAllCoroutines() { foreach (var co in m_coroutines) { co.stopped = true; } }
 
-        public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, 0f); }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
+        public void Invoke(string methodName, float time)
         {
-            m_invokes.Add(new EngineHost.Invocation { methodName = methodName, due = Time.time + time, repeat = repeatRate });
+            m_invokes.Add(new EngineHost.Invocation { methodName = methodName, due = Time.time + time });
         }
 
         public void CancelInvoke() { m_invokes.Clear(); }

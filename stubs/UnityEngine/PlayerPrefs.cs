@@ -34,7 +34,6 @@ namespace UnityEngine
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save() { File.WriteAllText(s_file ?? Path.Combine(EngineHost.DataPath, "PlayerPrefs.json"), JsonSerializer.Serialize(Values)); }
 
         public static void SetString(string key, string value) { Set(key, value); }

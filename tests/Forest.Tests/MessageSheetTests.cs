@@ -51,7 +51,7 @@ namespace Forest.Tests
         {
             Assert.Throws<System.InvalidOperationException>(() => MessageSheetReader.Read(Sheet.Replace("gzmsgj", "other")));
             var twice = Sheet.Replace("\"records\": [", "\"records\": [ { \"label\": \"greeting\", \"attrs\": {}, \"texts\": [] },");
-            Assert.ThrowsAny<System.Exception>(() => MessageSheetReader.Read(twice));
+            Assert.Throws<System.ArgumentException>(() => MessageSheetReader.Read(twice));
         }
     }
 }

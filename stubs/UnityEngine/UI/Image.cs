@@ -13,8 +13,6 @@ namespace UnityEngine.UI
 
         public Color color { get; set; } = Color.white;
 
-        public bool raycastTarget { get; set; } = true;
-
         /// <summary>Each graphic has its own material here.</summary>
         public virtual Material material
         {

@@ -16,9 +16,6 @@ namespace UnityEngine.UI
     public class Selectable : Behaviour
     {
         public bool interactable { get; set; } = true;
-
-        /// <summary>Shown and answering taps.</summary>
-        public bool IsInteractable() { return interactable && isActiveAndEnabled; }
     }
 
     public class Button : Selectable
@@ -30,7 +27,6 @@ namespace UnityEngine.UI
 
     public class Canvas : Behaviour
     {
-        public int sortingOrder { get; set; }
     }
 
     public class CanvasScaler : Behaviour
@@ -42,7 +38,6 @@ namespace UnityEngine.UI
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 }
 

@@ -66,7 +66,7 @@ namespace Forest
 			data.mute = manager.BasicInfo.Mute;
 			data.currentPartyID = manager.BasicInfo.CurrentPartyID;
 			data.parties = manager.Parties.Select(p => new PartyInfo_V1 { members = p.Members.ToArray() }).ToList();
-			PlayerPrefs.SetString(SaveDataKey, System.Text.Json.JsonSerializer.Serialize(data, new System.Text.Json.JsonSerializerOptions { IncludeFields = true }));
+			PlayerPrefs.SetString(SaveDataKey, JsonMapper.ToJson(data));
 			PlayerPrefs.Save();
 			return Nop.Instance;
 		}

@@ -1,14 +1,14 @@
 namespace Forest
 {
-	/// <summary>
-	/// ユニットの属性.
-	/// </summary>
-	public enum Element
-	{
-		None,
-		Fire,
-		Ice,
-		Thunder,
-		Saint,
-	}
+    /// <summary>
+    /// ユニットの属性.
+    /// </summary>
+    public enum Element
+    {
+        None,
+        Fire,
+        Ice,
+        Thunder,
+        Saint,
+    }
 }

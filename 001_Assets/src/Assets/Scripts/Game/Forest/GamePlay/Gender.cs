@@ -1,11 +1,11 @@
 namespace Forest
 {
-	/// <summary>
-	/// 性別.
-	/// </summary>
-	public enum Gender
-	{
-		Male,
-		Female,
-	}
+    /// <summary>
+    /// 性別.
+    /// </summary>
+    public enum Gender
+    {
+        Male,
+        Female,
+    }
 }

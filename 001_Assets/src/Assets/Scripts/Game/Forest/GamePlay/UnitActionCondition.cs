@@ -1,13 +1,13 @@
 namespace Forest
 {
-	/// <summary>
-	/// ユニットの行動のきっかけ.
-	/// </summary>
-	public enum UnitActionCondition
-	{
-		AnyDamage,
-		PhysicalDamage,
-		MagicalDamage,
-		TouchDamage,
-	}
+    /// <summary>
+    /// ユニットの行動のきっかけ.
+    /// </summary>
+    public enum UnitActionCondition
+    {
+        AnyDamage,
+        PhysicalDamage,
+        MagicalDamage,
+        TouchDamage,
+    }
 }

@@ -1,13 +1,13 @@
 namespace Forest
 {
-	/// <summary>
-	/// ユニットの行動.
-	/// </summary>
-	public enum UnitActionKind
-	{
-		Attack,
-		CounterOneThird,
-		CounterHalf,
-		CounterOne,
-	}
+    /// <summary>
+    /// ユニットの行動.
+    /// </summary>
+    public enum UnitActionKind
+    {
+        Attack,
+        CounterOneThird,
+        CounterHalf,
+        CounterOne,
+    }
 }

@@ -1,11 +1,11 @@
 namespace Forest
 {
-	/// <summary>
-	/// ユニットの陣営.
-	/// </summary>
-	public enum UnitCategory
-	{
-		Ally,
-		Enemy,
-	}
+    /// <summary>
+    /// ユニットの陣営.
+    /// </summary>
+    public enum UnitCategory
+    {
+        Ally,
+        Enemy,
+    }
 }

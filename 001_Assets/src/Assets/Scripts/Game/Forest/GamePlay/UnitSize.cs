@@ -1,11 +1,11 @@
 namespace Forest
 {
-	/// <summary>
-	/// ユニットの大きさ.
-	/// </summary>
-	public enum UnitSize
-	{
-		Small,
-		Large,
-	}
+    /// <summary>
+    /// ユニットの大きさ.
+    /// </summary>
+    public enum UnitSize
+    {
+        Small,
+        Large,
+    }
 }

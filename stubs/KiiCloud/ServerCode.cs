@@ -308,6 +308,9 @@ namespace KiiCorp.Cloud.Storage
             var ap = CurrentAp(user);
             if (ap < cost && !p.GetBoolean("f")) { throw new Failure(Result.InvalidRequest, "AP is short"); }
             SetAp(user, Math.Max(0, ap - cost));
+            LevelRecord[] clears;
+            if (!user.clears.TryGetValue(level, out clears)) { user.clears[level] = clears = new[] { new LevelRecord(), new LevelRecord(), new LevelRecord() }; }
+            clears[difficulty].tryCount += 1;
             user.questLevel = level;
             user.questDifficulty = difficulty;
             user.questParty = party;
@@ -325,10 +328,7 @@ namespace KiiCorp.Cloud.Storage
             var level = p.GetString("l");
             var difficulty = p.GetInt("d");
             if (user.questLevel != level || user.questDifficulty != difficulty) { throw new Failure(Result.InvalidRequest, "the quest was not begun"); }
-            LevelRecord[] clears;
-            if (!user.clears.TryGetValue(level, out clears)) { user.clears[level] = clears = new[] { new LevelRecord(), new LevelRecord(), new LevelRecord() }; }
-            var clear = clears[difficulty];
-            clear.tryCount += 1;
+            var clear = user.clears[level][difficulty];
             if (p.GetInt("g") == 0)
             {
                 var quest = Record("quest", level);

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's AssetBundle and TextAsset. A bundle here is a zip of asset files; an
 // asset's name is its file name without the extension. .json/.txt/.bytes files are TextAssets; an asset
 // of any other kind is missing art and loads as a blank object of the asked type; .prefab files are views
-// (ViewReader).
+// (ViewReader); .asset and .controller files are data assets (ViewReader.ReadAsset).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -59,7 +59,7 @@ namespace UnityEngine
                 var view = ViewReader.Read(data, name, siblings);
                 return type.IsAssignableFrom(typeof(GameObject)) ? view : (Object)view.GetComponent(type);
             }
-            else if (ext == ".asset")
+            else if (ext == ".asset" || ext == ".controller")
             {
                 asset = ViewReader.ReadAsset(data, name, siblings);
                 if (!type.IsInstanceOfType(asset)) { return null; }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's audio (AudioClip, AudioSource, UnityEngine.Audio.AudioMixer and its groups
-// and snapshots). There is no audio device: a source keeps its play state on the frame clock (Time.unscaledTime),
+// and snapshots, AudioListener, AudioSettings). There is no audio device: a source keeps its play state on the frame clock (Time.unscaledTime),
 // and a mixer keeps its exposed parameters.
 using System.Collections.Generic;
 using System.Linq;
@@ -63,6 +63,20 @@ namespace UnityEngine
         public void Pause() { m_paused = true; }
 
         public void UnPause() { m_paused = false; }
+    }
+
+    public enum AudioSpeakerMode { Raw, Mono, Stereo, Quad, Surround, Mode5point1, Mode7point1, Prologic }
+
+    public static class AudioSettings
+    {
+        public static AudioSpeakerMode speakerMode { get { return AudioSpeakerMode.Stereo; } }
+        public static int outputSampleRate { get { return 44100; } }
+    }
+
+    /// <summary>The scene's ears. Without a device the mix it hears is silence.</summary>
+    public class AudioListener : Behaviour
+    {
+        public static void GetOutputData(float[] samples, int channel) { System.Array.Clear(samples, 0, samples.Length); }
     }
 }
 

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's player loop. Not a Unity API: the one entry the host program (Player/)
 // and the tests call to run frames. It keeps the scene's root objects, calls the MonoBehaviour messages
 // (Awake, OnEnable, Start, Update, LateUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationQuit) by name,
-// steps coroutines and Invoke calls, and destroys what was scheduled at the end of each frame.
+// steps coroutines, Invoke calls and Animators, and destroys what was scheduled at the end of each frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -44,6 +44,15 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>What the last OnGUI pass put on the screen: labels, "[button]" and "&lt;text field&gt;".</summary>
+        public static IEnumerable<string> GUIShown { get { return GUI.Shown.ToArray(); } }
+
+        /// <summary>The next GUI.Button with this caption answers true.</summary>
+        public static void ClickGUI(string caption) { GUI.Clicked = caption; }
+
+        /// <summary>The next GUI.TextField returns this text.</summary>
+        public static void TypeGUI(string text) { GUI.Typed = text; }
+
         /// <summary>Set by Application.Quit.</summary>
         public static bool QuitRequested { get; internal set; }
 
@@ -74,9 +83,11 @@ namespace UnityEngine
                 }
                 RunInvokes(b);
             }
+            foreach (var animator in LiveComponents<Animator>()) { if (animator.enabled) { animator.Step(); } }
             // What Update created gets its Start, then LateUpdate, in the same frame.
             behaviours = StartNew();
             foreach (var b in behaviours) { if (Runs(b)) { Message(b, "LateUpdate"); } }
+            GUI.Shown.Clear();
             foreach (var b in behaviours) { if (Runs(b)) { Message(b, "OnGUI"); } }
             if (GUIPass != null) { GUIPass(); }
             foreach (var b in behaviours)
@@ -127,14 +138,16 @@ namespace UnityEngine
             return !b.m_destroyed && b.m_awoken && b.enabled && b.gameObject.activeInHierarchy;
         }
 
-        static List<MonoBehaviour> LiveBehaviours()
+        static List<MonoBehaviour> LiveBehaviours() { return LiveComponents<MonoBehaviour>(); }
+
+        static List<T> LiveComponents<T>()
         {
-            var list = new List<MonoBehaviour>();
+            var list = new List<T>();
             foreach (var root in s_roots.ToArray())
             {
                 foreach (var go in root.SelfAndDescendants())
                 {
-                    if (go.activeInHierarchy) { list.AddRange(go.Components.OfType<MonoBehaviour>()); }
+                    if (go.activeInHierarchy) { list.AddRange(go.Components.OfType<T>()); }
                 }
             }
             return list;
@@ -338,7 +351,7 @@ namespace UnityEngine
                 {
                     var value = f.GetValue(copy);
                     if (value is Array) { f.SetValue(copy, ((Array)value).Clone()); }
-                    else if (value is IList && value.GetType().IsGenericType) { f.SetValue(copy, Activator.CreateInstance(value.GetType(), value)); }
+                    else if (value is ICollection && value.GetType().IsGenericType) { f.SetValue(copy, Activator.CreateInstance(value.GetType(), value)); }
                 }
             }
             return copy;

@@ -43,6 +43,15 @@ namespace UnityEngine
             var halfWidth = halfHeight * Screen.width / Screen.height;
             return new Vector3((v.x / halfWidth + 1f) / 2f * Screen.width, (v.y / halfHeight + 1f) / 2f * Screen.height, v.z);
         }
+
+        /// <summary>The inverse of <see cref="WorldToScreenPoint"/>: z is the distance from the camera.</summary>
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            var halfHeight = orthographic ? orthographicSize : Mathf.Max(position.z, 1e-5f) * (float)System.Math.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
+            var halfWidth = halfHeight * Screen.width / Screen.height;
+            var local = new Vector3((position.x / Screen.width * 2f - 1f) * halfWidth, (position.y / Screen.height * 2f - 1f) * halfHeight, position.z);
+            return transform.position + transform.rotation * local;
+        }
     }
 
     /// <summary>The device's screen: a portrait phone.</summary>

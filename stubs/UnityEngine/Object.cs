@@ -111,6 +111,9 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>A data asset (.asset, read by ViewReader.ReadAsset).</summary>
+    public class ScriptableObject : Object { }
+
     public class Component : Object
     {
         internal GameObject m_gameObject;

@@ -1,10 +1,24 @@
 // Stand-in for the Unity engine's value types (Vector2, Vector3, Quaternion, Color, Color32,
-// Rect, Mathf): the members the game calls, with real maths.
+// Rect, Mathf, Random): the members the game calls, with real maths.
 using System;
 using System.Globalization;
 
 namespace UnityEngine
 {
+    /// <summary>Unity's Random: seeded from the clock at start, or by InitState.</summary>
+    public static class Random
+    {
+        static System.Random s_random = new System.Random();
+
+        public static void InitState(int seed) { s_random = new System.Random(seed); }
+
+        /// <summary>min inclusive, max inclusive.</summary>
+        public static float Range(float min, float max) { return min + (float)s_random.NextDouble() * (max - min); }
+
+        /// <summary>min inclusive, max exclusive.</summary>
+        public static int Range(int min, int max) { return max <= min ? min : s_random.Next(min, max); }
+    }
+
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
@@ -80,6 +94,7 @@ namespace UnityEngine
         public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
 
         public float magnitude { get { return Mathf.Sqrt(x * x + y * y + z * z); } }
+        public float sqrMagnitude { get { return x * x + y * y + z * z; } }
         public Vector3 normalized { get { return Normalize(this); } }
 
         public static Vector3 Normalize(Vector3 v)

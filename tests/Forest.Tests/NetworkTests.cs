@@ -16,18 +16,6 @@ namespace Forest.Tests
         /// <summary>Signs a receipt as the store does when a purchase is paid (the test's own call).</summary>
         static string Receipt(string orderId, string productId) { return new JsonObject().Put("orderId", orderId).Put("productId", productId).ToString(); }
 
-        static IEnumerable<IAction> SignIn(Scene scene)
-        {
-            foreach (var step in TestHost.LoadData(scene)) { yield return step; }
-            var login = new LoginCommand();
-            yield return login;
-            Assert.Equal(NetworkResult.Success, login.ResultCode);
-            var command = NetworkCommandHelper.ExecuteCommand(() => login.CreatesNewUser ? (ExecuteServerCodeCommand)new CreateCommand() : new StartGameCommand());
-            yield return command;
-            Assert.Equal(NetworkResult.Success, Done(command).ResultCode);
-            ExecuteServerCodeCommand.SessionID = command.Result is CreateCommand ? ((CreateCommand)command.Result).AssignedSessionID : ((StartGameCommand)command.Result).AssignedSessionID;
-        }
-
         [Fact]
         public void NewUserGetsASessionAndLaterRunsLogInWithTheKeptToken()
         {
@@ -36,7 +24,7 @@ namespace Forest.Tests
 
         IEnumerable<IAction> Accounts(Scene scene)
         {
-            foreach (var step in SignIn(scene)) { yield return step; }
+            foreach (var step in TestHost.SignIn(scene)) { yield return step; }
             var token = PlayerPrefs.GetString("accessToken");
             Assert.Equal(KiiUser.AccessToken, token);
             Assert.False(string.IsNullOrEmpty(ExecuteServerCodeCommand.SessionID));
@@ -66,7 +54,7 @@ namespace Forest.Tests
 
         IEnumerable<IAction> Economy(Scene scene)
         {
-            foreach (var step in SignIn(scene)) { yield return step; }
+            foreach (var step in TestHost.SignIn(scene)) { yield return step; }
             var user = UserDataManager.Instance;
             var sheets = PropertyManager.Instance;
             var free = NetworkCommandHelper.ExecuteCommand(() => new GachaCommand(sheets.GachaPropertySheet.Records["first"]));
@@ -119,7 +107,7 @@ namespace Forest.Tests
 
         IEnumerable<IAction> MoveAndRetry(Scene scene)
         {
-            foreach (var step in SignIn(scene)) { yield return step; }
+            foreach (var step in TestHost.SignIn(scene)) { yield return step; }
             var move = NetworkCommandHelper.ExecuteCommand(() => new MoveCommand());
             yield return move;
             var restore = NetworkCommandHelper.ExecuteCommand(() => new RestoreCommand(move.Result.MovingID));

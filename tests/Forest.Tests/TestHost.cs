@@ -127,6 +127,20 @@ namespace Forest.Tests
             yield return MessageManager.Instance.AddMessages<MessageAttributeSet>("message/tweet", "tweet");
         }
 
+        /// <summary>Loads the data, logs in (a new user) and starts the session, as TitleScene does.</summary>
+        public static IEnumerable<IAction> SignIn(Scene scene)
+        {
+            foreach (var step in LoadData(scene)) { yield return step; }
+            var login = new LoginCommand();
+            yield return login;
+            Assert.Equal(NetworkResult.Success, login.ResultCode);
+            var command = NetworkCommandHelper.ExecuteCommand(() => login.CreatesNewUser ? (ExecuteServerCodeCommand)new CreateCommand() : new StartGameCommand());
+            yield return command;
+            Assert.True(command.IsFinished);
+            Assert.Equal(NetworkResult.Success, command.Result.ResultCode);
+            ExecuteServerCodeCommand.SessionID = command.Result is CreateCommand ? ((CreateCommand)command.Result).AssignedSessionID : ((StartGameCommand)command.Result).AssignedSessionID;
+        }
+
         class ScriptedApplication : MonoBehaviour, IApplication
         {
             public static Func<Scene, IEnumerable<IAction>> Body;

@@ -28,5 +28,8 @@ namespace UnityEngine.UI
         public Sprite sprite { get; set; }
 
         public float fillAmount { get; set; } = 1f;
+
+        /// <summary>Sprites here have no pixel size, so the size stays as it is.</summary>
+        public void SetNativeSize() { }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for Unity UI (UnityEngine.UI Text, Selectable, Button, Canvas, CanvasGroup): widgets as plain data.
-// A tap is Button.onClick.Invoke(), done by the host (Player) for a Button that is active and interactable.
+// Stand-in for Unity UI (UnityEngine.UI Text, Selectable, Button, Toggle, Canvas, CanvasGroup): widgets as plain data.
+// A tap is Button.onClick.Invoke() or a flip of Toggle.isOn, done by the host (Player) for an active, interactable one.
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
@@ -23,6 +23,22 @@ namespace UnityEngine.UI
         public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+    }
+
+    public class Toggle : Selectable
+    {
+        public class ToggleEvent : UnityEvent<bool> { }
+
+        bool m_isOn;
+
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+
+        /// <summary>Setting a new value tells the listeners, as a tap does.</summary>
+        public bool isOn
+        {
+            get { return m_isOn; }
+            set { if (m_isOn == value) { return; } m_isOn = value; onValueChanged.Invoke(value); }
+        }
     }
 
     public class Canvas : Behaviour

@@ -129,7 +129,7 @@ namespace Forest
 
         public PlayerCharacter GetPlayerCharacter(Location loc)
         {
-            return GetPlayerCharacter(loc.X, loc.Y);
+            return GetPlayerCharacter(ConvertToSlotIndex(loc));
         }
 
         [DebugEntity(Caption = "自陣空きSLOT", Order = 110)]

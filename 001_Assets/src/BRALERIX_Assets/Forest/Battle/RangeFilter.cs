@@ -396,10 +396,10 @@ namespace Forest
 		{
 			var front = Location.AddDirection(location, direction);
 			var front2 = Location.AddDirection(front, direction);
-			var right = Location.AddDirection(location, direction.Reverse());
-			var right2 = Location.AddDirection(right, direction.Reverse());
-			var left = Location.AddDirection(location, direction.Reverse());
-			var left2 = Location.AddDirection(left, direction.Reverse());
+			var right = Location.AddDirection(location, direction.RotateCW());
+			var right2 = Location.AddDirection(right, direction.RotateCW());
+			var left = Location.AddDirection(location, direction.RotateCCW());
+			var left2 = Location.AddDirection(left, direction.RotateCCW());
 			yield return Location.AddDirection(front2, direction.RotateCCW());
 			yield return front2;
 			yield return Location.AddDirection(front2, direction.RotateCW());
@@ -422,10 +422,10 @@ namespace Forest
 		{
 			var front = Location.AddDirection(location, direction);
 			var front2 = Location.AddDirection(front, direction);
-			var right = Location.AddDirection(location, direction.Reverse());
-			var right2 = Location.AddDirection(right, direction.Reverse());
-			var left = Location.AddDirection(location, direction.Reverse());
-			var left2 = Location.AddDirection(left, direction.Reverse());
+			var right = Location.AddDirection(location, direction.RotateCW());
+			var right2 = Location.AddDirection(right, direction.RotateCW());
+			var left = Location.AddDirection(location, direction.RotateCCW());
+			var left2 = Location.AddDirection(left, direction.RotateCCW());
 			var back = Location.AddDirection(location, direction.Reverse());
 			var back2 = Location.AddDirection(back, direction.Reverse());
 			yield return Location.AddDirection(front2, direction.RotateCCW());

@@ -44,8 +44,8 @@ namespace Priratix
         /// <summary>
         /// コンストラクタ.
         /// </summary>
-		public Interpolation(T begin, T end, float duration, Func<T, T, float, T> algorithm, Action<T> listener = null) {
-			Start(begin, end, duration, algorithm, listener);
+		public Interpolation(T from, T to, float duration, Func<T, T, float, T> interpolater, Action<T> callback = null) {
+			Start(from, to, duration, interpolater, callback);
             CoroutineProcessor.AppendTaskToCurrent(this);
 		}
 

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's AssetBundle and TextAsset. A bundle here is a zip of asset files; an
-// asset's name is its file name without the extension. .json/.txt/.bytes files are TextAssets; an asset
-// of any other kind is missing art and loads as a blank object of the asked type; .prefab files are views
-// (ViewReader); .asset and .controller files are data assets (ViewReader.ReadAsset).
+// asset's name is its file name without the extension. .json/.txt/.bytes files are TextAssets; .prefab files are
+// views (ViewReader); .asset and .controller files are data assets (ViewReader.ReadAsset); an asset of any other
+// kind is missing art and loads as a blank object of the asked type (an image as a blank Texture2D).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -63,6 +63,11 @@ namespace UnityEngine
             {
                 asset = ViewReader.ReadAsset(data, name, siblings);
                 if (!type.IsInstanceOfType(asset)) { return null; }
+            }
+            else if ((ext == ".png" || ext == ".jpg") && type.IsAssignableFrom(typeof(Texture2D)))
+            {
+                // Missing art: a blank texture.
+                asset = new Texture2D();
             }
             else if (type == typeof(GameObject) && byName)
             {

@@ -54,6 +54,8 @@ namespace UnityEngine
 
         public static void Box(Rect position, string text, GUIStyle style) { Shown.Add(text); }
 
+        public static void Label(Rect position, string text) { Shown.Add(text); }
+
         public static void Label(Rect position, string text, GUIStyle style) { Shown.Add(text); }
 
         public static bool Button(Rect position, string text, GUIStyle style)

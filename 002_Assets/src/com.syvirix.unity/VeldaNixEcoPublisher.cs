@@ -187,6 +187,7 @@ public abstract class VeldaNixPublisher {
 		public enum Pattern {
 			PortraitCenter = 0,
 			LandscapeTopLeft = 1,
+			NoWidePlane = 2,
 		}
 		
 		private Pattern layoutPattern;

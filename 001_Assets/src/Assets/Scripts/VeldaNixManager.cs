@@ -342,7 +342,7 @@ namespace Forest
 				VeldaNix.SharedInstance.ShowPublishView(ProgramTitle, ProgramDescription, ProgramTags);
 			}
 
-			yield return new Until(() => m_IsFinished != true);
+			yield return new Until(() => m_IsFinished);
 
 			yield break;
 		}
@@ -355,7 +355,7 @@ namespace Forest
 
 		IEnumerable<IAction> AppResumeProcess()
 		{
-			yield return new Until(() => !isPublishingPaused);
+			yield return new Until(() => isPublishingPaused);
 
 			var dialog = AndroidNativeDialog.ShowSimple("プリファラ", "配信を再開します。", "OK");
 			yield return dialog;

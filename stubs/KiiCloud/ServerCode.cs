@@ -1,9 +1,10 @@
 // Stand-in for the game's server code on Kii Cloud (the function "main", 12 commands) and for Kii's user
 // accounts. It keeps each user's data in a JSON file under EngineHost.DataPath/kii-server, and takes costs
 // and rewards from the game's own property sheets (the property bundle folder). A new user starts with the
-// princess units; the free gacha "first" draws distinct units. Contract: the request
-// { cmd, sv, sid, av, seq, dev, ev, params } and the answer { result, message, timestamp, commandTime,
-// maintenanceBegin, maintenanceEnd, userData (version 5), returnValues } of ExecuteServerCodeCommand.
+// princess and the units of rarity 1 (the party of the first quest); the free gacha "first" draws distinct
+// units. Contract: the request { cmd, sv, sid, av, seq, dev, ev, params } and the answer { result, message,
+// timestamp, commandTime, maintenanceBegin, maintenanceEnd, userData (version 5), returnValues } of
+// ExecuteServerCodeCommand.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -188,7 +189,7 @@ namespace KiiCorp.Cloud.Storage
                 case "Create":
                     user.timestamp = user.apLastUpdateTime = user.lastLoginTime = user.loginSeriesBeginTime = Now;
                     user.apAtLastUpdate = MaxAp(user);
-                    foreach (var princess in Sheet("unit").Where(u => u.GetProperty("class").GetString() == "princess")) { Join(user, princess.GetProperty("symbol").GetString()); }
+                    foreach (var starter in Sheet("unit").Where(u => u.GetProperty("class").GetString() == "princess" || Rarity(u) == 1)) { Join(user, starter.GetProperty("symbol").GetString()); }
                     user.sessionID = Guid.NewGuid().ToString("N");
                     return values.Put("sessionID", user.sessionID);
                 case "Login":

@@ -47,6 +47,12 @@ namespace UnityEngine
         /// <summary>What the last OnGUI pass put on the screen: labels, "[button]" and "&lt;text field&gt;".</summary>
         public static IEnumerable<string> GUIShown { get { return GUI.Shown.ToArray(); } }
 
+        /// <summary>A touch that slides from one screen point to another over the next frames (button 0 down, moves, up).</summary>
+        public static void Touch(Vector2 from, Vector2 to, int frames = 3) { Input.Touch(from, to, frames); }
+
+        /// <summary>A key pressed in the next frame free of scripted input (the device's back key is Escape).</summary>
+        public static void PressKey(KeyCode key) { Input.Press(key); }
+
         /// <summary>The next GUI.Button with this caption answers true.</summary>
         public static void ClickGUI(string caption) { GUI.Clicked = caption; }
 
@@ -72,6 +78,7 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.Advance();
+            Input.Advance();
             var behaviours = StartNew();
             foreach (var b in behaviours) { if (Runs(b)) { Message(b, "Update"); } }
             foreach (var b in behaviours)

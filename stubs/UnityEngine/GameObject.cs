@@ -132,6 +132,13 @@ namespace UnityEngine
             return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         }
 
+        /// <summary>Fills the list (cleared first) with the components of the active tree.</summary>
+        public void GetComponentsInChildren<T>(List<T> results)
+        {
+            results.Clear();
+            results.AddRange(GetComponentsInChildren<T>());
+        }
+
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             return SelfAndDescendants()

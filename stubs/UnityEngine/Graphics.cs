@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's render-side objects (Material, Camera, Sprite): they keep their state;
+// Stand-in for the Unity engine's render-side objects (Material, Camera, Screen, Sprite, Shader): they keep their state;
 // nothing is drawn.
 using System.Collections.Generic;
 
@@ -44,6 +44,13 @@ namespace UnityEngine
             return new Vector3((v.x / halfWidth + 1f) / 2f * Screen.width, (v.y / halfHeight + 1f) / 2f * Screen.height, v.z);
         }
 
+        /// <summary>The ray from the camera through a point on the screen.</summary>
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            if (orthographic) { return new Ray(ScreenToWorldPoint(new Vector3(position.x, position.y, 0f)), transform.forward); }
+            return new Ray(transform.position, ScreenToWorldPoint(new Vector3(position.x, position.y, 1f)) - transform.position);
+        }
+
         /// <summary>The inverse of <see cref="WorldToScreenPoint"/>: z is the distance from the camera.</summary>
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
@@ -62,4 +69,10 @@ namespace UnityEngine
     }
 
     public class Sprite : Object { }
+
+    public static class Shader
+    {
+        /// <summary>No GPU: there is nothing to compile.</summary>
+        public static void WarmupAllShaders() { }
+    }
 }

@@ -137,6 +137,8 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
 
+        public void GetComponentsInChildren<T>(List<T> results) { gameObject.GetComponentsInChildren(results); }
+
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject.SendMessage(methodName, value, options); }
 
     }

@@ -49,12 +49,10 @@ namespace Forest.Tests
 
         static Party party;
 
-        /// <summary>A new user with the free gacha drawn, the saved party made and the battle initialised on the level.</summary>
+        /// <summary>A new user's saved party made and the battle initialised on the level.</summary>
         static IEnumerable<IAction> Battle(Scene scene, string level)
         {
             foreach (var step in TestHost.SignIn(scene)) { yield return step; }
-            var gacha = NetworkCommandHelper.ExecuteCommand(() => new GachaCommand(PropertyManager.Instance.GachaPropertySheet.Records["first"]));
-            yield return gacha;
             party = PartyGenerator.CreateCurrentParty();
             GameManager.Instance.Initialize(Difficulty.Normal, PropertyManager.Instance.QuestPropertySheet.Records[level], party, 1);
         }

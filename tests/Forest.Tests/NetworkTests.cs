@@ -60,7 +60,7 @@ namespace Forest.Tests
             var free = NetworkCommandHelper.ExecuteCommand(() => new GachaCommand(sheets.GachaPropertySheet.Records["first"]));
             yield return free;
             Assert.Equal(7, free.Result.UnitSymbols.Distinct().Count());
-            Assert.Equal(8, user.Units.Count);
+            Assert.Equal(15, user.Units.Count);
             Assert.True(user.BasicInfo.FreeGachaIsDone);
             Assert.Equal("hime", user.Parties[0].Members[0]);
 

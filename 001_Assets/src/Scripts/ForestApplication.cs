@@ -118,7 +118,7 @@ namespace Forest
             if (dialog.Result == AndroidNativeDialog.ResultCode.Yes)
             {
                 // 終了
-                Application.Quit();
+                UnityEngine.Application.Quit();
                 yield return new While(()=>true);
             }
         }

@@ -50,15 +50,16 @@ namespace UnityEngine.UI
         public Vector2 referenceResolution { get; set; } = new Vector2(640f, 1136f);
     }
 
+}
+
+namespace UnityEngine
+{
     public class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
     }
-}
 
-namespace UnityEngine
-{
     public class Font : Object { }
 
     public class Light : Behaviour

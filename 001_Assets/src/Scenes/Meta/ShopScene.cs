@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Priratix;
-using Gz.GUI;
 using UnityEngine;
 
 namespace Forest

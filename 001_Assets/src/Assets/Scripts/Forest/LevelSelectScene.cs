@@ -6,9 +6,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Priratix;
-using MagicTower;
-using GensouServerClient.GensouCommand;
-using GensouServerClient.GensouResult;
 
 namespace Forest
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Priratix;
-using Gz.UI;
 using UnityEngine.UI;
 
 namespace Forest

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Priratix;
-using Gz.UI;
 using UnityEngine.UI;
 
 namespace Forest

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace Forest
 {
     /// <summary>
-    /// 戦闘画面の見た目. 盤面 (スライドパネル), 敵と罠のモデル, 攻撃エフェクト, カメラを受け持つ.
+    /// 戦闘画面の見た目. 盤面 (スライドパネル), 敵と罠のモデル, 攻撃エフェクト, カメラ, HUD, 出現予告を受け持つ.
     /// 盤面の座標はセル単位で, ワールド座標では x = X × <see cref="CellSize"/>, z = −Y × <see cref="CellSize"/>.
     /// </summary>
     [RequireComponent(typeof(GameObjectCache))]
@@ -25,6 +25,7 @@ namespace Forest
         private static GameView s_instance;
 
         private GameObject board;
+        private WarningController warnings;
         private Dictionary<string, List<UnitModel>> trapModels = new Dictionary<string, List<UnitModel>>();
         private int extraAttackCount;
         private Interpolation<float> spotlight;
@@ -60,7 +61,7 @@ namespace Forest
             return new Location(Mathf.RoundToInt(position.x / CellSize), Mathf.RoundToInt(-position.z / CellSize));
         }
 
-        public Scene OwnerScene { get; private set; }
+        public GameScene OwnerScene { get; private set; }
 
         public AttackEffectManager AttackEffectManager { get; private set; }
 
@@ -72,6 +73,8 @@ namespace Forest
         public GameCameraController CameraController { get; private set; }
 
         public SlidePanel SlidePanel { get; private set; }
+
+        public GameHUD GameHUD { get; private set; }
 
         /// <summary>
         /// ユニットのアニメーションを受け持つノード (Animator と UnitAnimation) のプレハブ.
@@ -91,7 +94,7 @@ namespace Forest
         /// <summary>
         /// クエストの開始時に画面を準備する (アセットバンドル gameview, ui/game, effects/* はロード済みのこと).
         /// </summary>
-        public IAction Initialize(Scene ownerScene)
+        public IAction Initialize(GameScene ownerScene)
         {
             this.OwnerScene = ownerScene;
             this.extraAttackCount = 0;
@@ -99,9 +102,9 @@ namespace Forest
             return new CoroutineProcessor(InitializeProcess(ownerScene));
         }
 
-        private IEnumerable<IAction> InitializeProcess(Scene ownerScene)
+        private IEnumerable<IAction> InitializeProcess(GameScene ownerScene)
         {
-            var loading = ownerScene.LoadAssets<GameObject>("gameview", new[] { "AnimObj", "TrapBuildGauge", "SlidePanel" });
+            var loading = ownerScene.LoadAssets<GameObject>("gameview", new[] { "AnimObj", "TrapBuildGauge", "SlidePanel", "Warning", "BossWarning" });
             yield return loading;
             this.AnimObjPrefab = loading.Result[0];
             this.TrapBuildGaugePrefab = loading.Result[1];
@@ -109,13 +112,20 @@ namespace Forest
             this.board = ownerScene.CreateGameObject(null, "board");
             this.SlidePanel = ownerScene.InstantiateGameObject(loading.Result[2], this.board, "SlidePanel").GetComponent<SlidePanel>();
 
-            var attackEffects = ownerScene.CreateGameObject(null, "AttackEffectManager", new[] { typeof(AttackEffectManager) });
-            this.AttackEffectManager = attackEffects.GetComponent<AttackEffectManager>();
+            this.warnings = ownerScene.CreateGameObject(this.board, "warnings", typeof(WarningController)).GetComponent<WarningController>();
+            this.warnings.Initialize(ownerScene, loading.Result[3], loading.Result[4]);
+
+            this.AttackEffectManager = ownerScene.CreateGameObject(null, "AttackEffectManager", typeof(AttackEffectManager)).GetComponent<AttackEffectManager>();
+
+            var hudLoading = ownerScene.LoadAsset<GameObject>("ui/game", "GameHUD");
+            yield return hudLoading;
+            this.GameHUD = ownerScene.InstantiateGameObject(hudLoading.Result, GlobalView.Instance.UIRoot, "GameHUD").GetComponent<GameHUD>();
 
             yield return new And(
                 this.AttackEffectManager.Initialize(ownerScene),
                 EffectManager.Instance.Initialize(ownerScene),
-                DamageEffectManager.Instance.SetUp(ownerScene)
+                DamageEffectManager.Instance.SetUp(ownerScene),
+                this.GameHUD.Setup(ownerScene)
                 );
 
             var party = GameManager.Instance.Party;
@@ -128,7 +138,7 @@ namespace Forest
                 var models = new List<UnitModel>();
                 for (int i = 0; i < owners.Count() * TrapModelsPerOwner; ++i)
                 {
-                    var model = ownerScene.CreateGameObject(this.board, "trap", new[] { typeof(UnitModel) }).GetComponent<UnitModel>();
+                    var model = ownerScene.CreateGameObject(this.board, "trap", typeof(UnitModel)).GetComponent<UnitModel>();
                     setups.Add(model.Setup(ownerScene, owners.Key.Unit));
                     models.Add(model);
                 }
@@ -139,6 +149,28 @@ namespace Forest
             {
                 model.gameObject.SetActive(false);
             }
+        }
+
+        /// <summary>
+        /// ウェーブの画面を準備する: 敵のモデル, 駒, カメラ, HUD, 出現予告.
+        /// </summary>
+        public IAction SetupWave(WaveScene waveScene)
+        {
+            return new CoroutineProcessor(SetupWaveProcess(waveScene));
+        }
+
+        private IEnumerable<IAction> SetupWaveProcess(WaveScene waveScene)
+        {
+            var setups = new List<IAction> { this.SlidePanel.Setup(GameManager.Instance.Party) };
+            foreach (var enemy in GameManager.Instance.Enemies)
+            {
+                var model = waveScene.CreateGameObject(this.board, "enemy", typeof(UnitModel)).GetComponent<UnitModel>();
+                setups.Add(model.Setup(waveScene, enemy));
+            }
+            yield return new And(setups);
+            this.CameraController = new GameCameraController();
+            this.warnings.SetupWave();
+            yield return this.GameHUD.WaveSetup(waveScene.GameScene.CurrentChapter, waveScene.GameScene.CurrentWaveNumber);
         }
 
         /// <summary>

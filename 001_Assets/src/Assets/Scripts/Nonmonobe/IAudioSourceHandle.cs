@@ -6,13 +6,8 @@ namespace Priratix
     /// <summary>
     /// 再生中の音声のハンドル
     /// </summary>
-    public interface IAudioSourceHandle
+    public interface IAudioSourceHandle : IAction
     {
-        /// <summary>
-        /// 再生が終わったかどうか
-        /// </summary>
-        bool IsFinished { get; }
-
         /// <summary>
         /// 再生している音声クリップ
         /// </summary>

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using System.Collections;
 
 using Priratix;
-using Forest.UI;
 
 namespace Forest
 {
@@ -420,7 +419,7 @@ namespace Forest
                             {
                                 // 上位難易度に挑戦可能になりましたメッセージ
                                 Difficulty dispDiff = (difficulty == Difficulty.Normal) ? Difficulty.Monster : Difficulty.Hell;
-                                string release_diff = TweetButton.GetDifficultyText(dispDiff, needsLineBreak: true);
+                                string release_diff = TweetButton.GetDifficultyText(dispDiff, isRichText: true);
                                 var dialog = MessageDialog.Open("release_high_level", level.name, release_diff);
                                 yield return dialog;
                             }

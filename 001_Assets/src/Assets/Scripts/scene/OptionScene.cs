@@ -85,7 +85,7 @@ namespace Forest
             BackButton.Instance.OnClicked += backAction;
             BackButton.Instance.gameObject.SetActive(true);
 
-            var load = LoadAssets<GameObject>("ui/option", "menu_option", "movingIDDialog", "numericInputWindow");
+            var load = LoadAssets<GameObject>("ui/option", new[] { "menu_option", "movingIDDialog", "numericInputWindow" });
             yield return load;
             var assets = load.Result.ToDictionary(asset => asset.name);
 

@@ -3,6 +3,7 @@ namespace Forest
 	using System.Collections.Generic;
 	using UnityEngine;
 	using UnityEngine.UI;
+	using Text = UnityEngine.UI.Text;
 	using Priratix;
 
 	public class

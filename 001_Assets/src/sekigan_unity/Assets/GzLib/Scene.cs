@@ -114,7 +114,7 @@ namespace Priratix
         /// <param name="parent">親.</param>
         /// <param name="name">生成する GameObject の名前.</param>
         /// <param name="components">追加するコンポーネント.</param>
-        public virtual GameObject CreateGameObject(GameObject parent, string name, Type[] components = null) {
+        public virtual GameObject CreateGameObject(GameObject parent, string name, params Type[] components) {
             GameObject go = null;
             if (IsFinished) {
                 throw new InvalidOperationException("シーンは既に終了しています.");
@@ -136,7 +136,7 @@ namespace Priratix
         /// <param name="source">ソース.</param>
         /// <param name="parent">親.</param>
         /// <param name="name">生成する GameObject の名前.</param>
-        public virtual GameObject InstantiateGameObject(GameObject source, GameObject parent, string name = null) {
+        public virtual GameObject InstantiateGameObject(GameObject source, GameObject parent = null, string name = null) {
             if (source == null) {
                 throw new ArgumentNullException("source");
             }

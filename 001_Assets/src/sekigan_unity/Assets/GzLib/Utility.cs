@@ -1,4 +1,3 @@
-using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -34,22 +33,6 @@ namespace Priratix
         /// </summary>
         public static bool IsEmpty<T>(this IEnumerable<T> self) {
             return !self.Any();
-        }
-
-        /// <summary>
-        /// 子孫の Transform を深さ優先で列挙する.
-        /// </summary>
-        /// <param name="self">起点.</param>
-        /// <param name="includeSelf">起点自身も含めるなら真.</param>
-        public static IEnumerable<Transform> TraverseHierarchy(this Transform self, bool includeSelf = false) {
-            if (includeSelf) {
-                yield return self;
-            }
-            foreach (Transform child in self) {
-                foreach (var descendant in child.TraverseHierarchy(true)) {
-                    yield return descendant;
-                }
-            }
         }
     }
 }

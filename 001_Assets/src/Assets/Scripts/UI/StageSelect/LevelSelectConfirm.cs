@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
+using Text = UnityEngine.UI.Text;
 using Priratix;
 
 namespace Forest

@@ -187,8 +187,9 @@ namespace KiiCorp.Cloud.Storage
             switch (cmd)
             {
                 case "Create":
-                    user.timestamp = user.apLastUpdateTime = user.lastLoginTime = user.loginSeriesBeginTime = Now;
+                    user.timestamp = user.apLastUpdateTime = Now;
                     user.apAtLastUpdate = MaxAp(user);
+                    Login(user);
                     foreach (var starter in Sheet("unit").Where(u => u.GetProperty("class").GetString() == "princess" || Rarity(u) == 1)) { Join(user, starter.GetProperty("symbol").GetString()); }
                     user.sessionID = Guid.NewGuid().ToString("N");
                     return values.Put("sessionID", user.sessionID);

@@ -9,7 +9,8 @@
 // is neither looped nor followed stays, its normalizedTime going past 1. Animation events are sent to the
 // Animator's GameObject when the state's time passes theirs, with the parameter the receiving method takes.
 // The engine steps each live Animator once a frame after Update (EngineHost), by Time.deltaTime, or by
-// Time.unscaledDeltaTime in AnimatorUpdateMode.UnscaledTime. Nothing moves: only states, times and events.
+// Time.unscaledDeltaTime in AnimatorUpdateMode.UnscaledTime; activating its object starts it over. Nothing moves:
+// only states, times and events.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -148,6 +149,15 @@ namespace UnityEngine
         {
             m_state = state;
             m_time = time;
+        }
+
+        /// <summary>Back to the default state with no parameters set, as an Animator is when its object is activated.</summary>
+        internal void Rebind()
+        {
+            m_state = null;
+            m_time = 0f;
+            m_parameters.Clear();
+            m_pending.Clear();
         }
 
         /// <summary>One frame of the state machine (called by the engine).</summary>

@@ -192,6 +192,7 @@ namespace UnityEngine
             foreach (var node in go.SelfAndDescendants().ToArray())
             {
                 if (!node.activeSelf) { continue; }
+                if (active && node.activeInHierarchy) { foreach (var a in node.Components.OfType<Animator>()) { a.Rebind(); } }
                 foreach (var b in node.Components.OfType<MonoBehaviour>().ToArray())
                 {
                     if (active)
@@ -358,13 +359,16 @@ namespace UnityEngine
                 {
                     var value = f.GetValue(copy);
                     if (value is Array) { f.SetValue(copy, ((Array)value).Clone()); }
-                    else if (value is ICollection && value.GetType().IsGenericType) { f.SetValue(copy, Activator.CreateInstance(value.GetType(), value)); }
+                    else if (value != null && value.GetType().IsGenericType && (value is ICollection || value.GetType().GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(ICollection<>))))
+                    {
+                        f.SetValue(copy, Activator.CreateInstance(value.GetType(), value));
+                    }
                 }
             }
             return copy;
         }
 
-        /// <summary>After a tree copy, references to objects of the source tree point at their copies.</summary>
+        /// <summary>After a tree copy, references to objects of the source tree point at their copies; events are the copy's own.</summary>
         internal static void RemapReferences(Component c, Dictionary<Object, Object> map)
         {
             for (var t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType)
@@ -374,6 +378,7 @@ namespace UnityEngine
                     var value = f.GetValue(c);
                     Object mapped;
                     if (value is Object && map.TryGetValue((Object)value, out mapped)) { f.SetValue(c, mapped); }
+                    else if (value is Events.UnityEventBase) { f.SetValue(c, ((Events.UnityEventBase)value).Copy(map)); }
                     else if (value is IList && !(value is string))
                     {
                         var list = (IList)value;

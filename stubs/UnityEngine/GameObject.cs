@@ -87,7 +87,7 @@ namespace UnityEngine
             {
                 foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                 {
-                    if (t != null && GetComponent(t) == null) { AddComponent(t); }
+                    if (t != null && !t.IsAssignableFrom(type) && GetComponent(t) == null) { AddComponent(t); }
                 }
             }
             if (typeof(Transform).IsAssignableFrom(type))

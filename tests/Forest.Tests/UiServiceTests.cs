@@ -73,13 +73,13 @@ namespace Forest.Tests
 
             protected override IEnumerable<IAction> Main()
             {
-                SoundManager.Instance.AppendSEAudio(this, "owned", AudioClip.Create("owned", 44100, 1, 44100, false), new List<float> { 1f }, "SE");
+                SoundManager.Instance.AppendSEAudio(this, "hit", AudioClip.Create("hit", 44100, 1, 44100, false), new List<float> { 1f }, "SE");
                 yield return null;
             }
         }
 
         [Fact]
-        public void SoundEffectsTakeTheirVolumesInTurnAndAreDroppedWithTheirScene()
+        public void SoundEffectsTakeTheirVolumesInTurnAndStayWhenAnotherSceneLoadsThemToo()
         {
             TestHost.Run(SoundEffects);
         }
@@ -109,7 +109,8 @@ namespace Forest.Tests
             sound.Mute = false;
 
             yield return new ClipOwner();
-            Assert.Throws<KeyNotFoundException>(() => sound.PlaySE("owned"));
+            yield return new Timer(1.1f);
+            Assert.NotNull(sound.PlaySE("hit"));
         }
 
         [Fact]

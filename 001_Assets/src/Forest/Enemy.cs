@@ -62,7 +62,7 @@ namespace Forest {
       var stat = base.AdjustStatus(baseStatus);
       var zone = Zone;
       var level = GameManager.Instance.LevelInfo;
-      if (zone != null && level != null) AdjustStatusByTerrain(ref stat, level.terrain[(int)zone.Value]);
+      if (Property != null && zone != null && level != null) AdjustStatusByTerrain(ref stat, level.terrain[(int)zone.Value]);
       return stat;
     }
 

@@ -128,6 +128,12 @@ namespace Forest
                 this.GameHUD.Setup(ownerScene)
                 );
 
+            // 戦闘とその結果で鳴らす効果音 (SE シートの全て)
+            foreach (var se in PropertyManager.Instance.SEPropertySheet.Records)
+            {
+                yield return se.LoadAssetWithAppend(ownerScene);
+            }
+
             var party = GameManager.Instance.Party;
             yield return this.SlidePanel.Setup(party);
 

@@ -116,7 +116,6 @@ namespace Priratix
         public void AppendSEAudio( Scene ownerScene, string key, AudioClip audioClip, List<float> volume, string mixer, bool isLoop = false)
         {
             SEParameter parameter = new SEParameter();
-            parameter.ownerScene = ownerScene;
             parameter.volume = volume;
             parameter.audioClip = audioClip;
             parameter.mixer = mixer;

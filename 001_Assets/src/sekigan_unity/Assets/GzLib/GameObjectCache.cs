@@ -23,7 +23,7 @@ namespace Priratix
         /// <summary>
         /// 実体を生成する. 使われていない実体があればそれを使う.
         /// </summary>
-        /// <param name="ownerScene">実体を所有するシーン.</param>
+        /// <param name="ownerScene">実体を所有するシーン (シーンの外からなら null).</param>
         /// <param name="prefab">プレハブ.</param>
         /// <param name="parent">親.</param>
         /// <param name="active">有効にするなら真.</param>
@@ -36,7 +36,12 @@ namespace Priratix
                     obj = unused.Pop();
                 }
             }
-            if (obj == null) {
+            if (obj == null && ownerScene == null) {
+                // シーンの外 (ボタンの押下など) からの生成.
+                obj = Object.Instantiate(prefab, parent != null ? parent.transform : null, false);
+                obj.name = name;
+                prefabs[obj] = prefab;
+            } else if (obj == null) {
                 obj = ownerScene.InstantiateGameObject(prefab, parent, name);
                 prefabs[obj] = prefab;
             } else {

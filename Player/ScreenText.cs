@@ -1,0 +1,123 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Forest.Player
+{
+    /// <summary>The screen as text: finds what a command names and prints what is shown.</summary>
+    public static class ScreenText
+    {
+        static string PathOf(Transform t)
+        {
+            return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+        }
+
+        static bool Names(Transform t, string target)
+        {
+            var path = PathOf(t);
+            return path == target || path.EndsWith("/" + target, StringComparison.Ordinal);
+        }
+
+        /// <summary>Active objects, less the windows whose animation has them out ("OutWait").</summary>
+        static Transform[] Shown()
+        {
+            return Object.FindObjectsOfType<Transform>().Where(t => !Out(t)).ToArray();
+        }
+
+        static bool Out(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                var animator = t.GetComponent<Animator>();
+                if (animator != null && animator.GetCurrentAnimatorStateInfo(0).IsName("OutWait")) { return true; }
+            }
+            return false;
+        }
+
+        static bool Blocked(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                var group = t.GetComponent<CanvasGroup>();
+                if (group != null && !group.interactable) { return true; }
+            }
+            return false;
+        }
+
+        static string Caption(Transform t)
+        {
+            var text = t.GetComponentInChildren<UnityEngine.UI.Text>();
+            return text != null ? text.text : null;
+        }
+
+        /// <summary>Presses the named IMGUI button, dialog button, Button or Toggle.</summary>
+        public static bool Tap(string target)
+        {
+            if (EngineHost.GUIShown.Contains("[" + target + "]"))
+            {
+                EngineHost.ClickGUI(target);
+                return true;
+            }
+            var dialog = NativeAndroid.AlertDialog.Shown;
+            if (dialog != null && dialog.ButtonCaptions.Contains(target))
+            {
+                dialog.Tap(target);
+                return true;
+            }
+            var shown = Shown().Where(t => t.GetComponent<Button>() != null || t.GetComponent<Toggle>() != null).ToList();
+            var hit = shown.LastOrDefault(t => Names(t, target)) ?? shown.LastOrDefault(t => Caption(t) == target);
+            if (hit == null) { return false; }
+            var button = hit.GetComponent<Button>();
+            var toggle = hit.GetComponent<Toggle>();
+            var selectable = (Selectable)button ?? toggle;
+            if (!selectable.enabled || !selectable.interactable || Blocked(hit))
+            {
+                Console.WriteLine("not interactable: " + PathOf(hit));
+                return true;
+            }
+            try
+            {
+                if (button != null) { button.onClick.Invoke(); }
+                else { toggle.isOn = !toggle.isOn; }
+            }
+            catch (Exception ex)
+            {
+                Debug.LogException(ex);
+            }
+            return true;
+        }
+
+        /// <summary>The target is on the screen: an active object's path, a text, an IMGUI caption or a dialog.</summary>
+        public static bool Shows(string target)
+        {
+            var dialog = NativeAndroid.AlertDialog.Shown;
+            return EngineHost.GUIShown.Any(c => c == target || c == "[" + target + "]")
+                || (dialog != null && (dialog.Title == target || dialog.ButtonCaptions.Contains(target)))
+                || Shown().Any(t => Names(t, target) || (t.GetComponent<UnityEngine.UI.Text>() != null && t.GetComponent<UnityEngine.UI.Text>().text == target));
+        }
+
+        /// <summary>Prints the active UI: texts, numbers, buttons and toggles with their paths, then IMGUI and the dialog.</summary>
+        public static void Print()
+        {
+            foreach (var t in Shown())
+            {
+                var text = t.GetComponent<UnityEngine.UI.Text>();
+                var button = t.GetComponent<Button>();
+                var toggle = t.GetComponent<Toggle>();
+                var number = t.GetComponent<NumericView>();
+                if (text == null && button == null && toggle == null && number == null) { continue; }
+                var line = PathOf(t);
+                if (number != null) { line += " = " + number.CurrentValue; }
+                if (text != null && text.text.Length > 0) { line += " \"" + text.text.Replace("\n", "\\n") + "\""; }
+                if (button != null) { line += button.interactable && !Blocked(t) ? " [button]" : " [button, off]"; }
+                if (toggle != null) { line += toggle.isOn ? " [toggle on]" : " [toggle off]"; }
+                Console.WriteLine(line);
+            }
+            foreach (var caption in EngineHost.GUIShown) { Console.WriteLine("IMGUI " + caption); }
+            var dialog = NativeAndroid.AlertDialog.Shown;
+            if (dialog != null) { Console.WriteLine("dialog " + dialog.Title + " / " + dialog.Message + " [" + string.Join("] [", dialog.ButtonCaptions) + "]"); }
+        }
+    }
+}

@@ -2,8 +2,9 @@
 // place (the Resources views GlobalView and Application: Priratix.Application with ForestApplication, the Kii SDK's
 // object and PushManager), then runs frames (1/30 s each) until the game quits. Input and screen are text, one
 // command a line on standard input:
-//   tap <target>      click a Button, flip a Toggle, or press an IMGUI button or a dialog button; the target is a
-//                     GameObject path (its end is enough: "HomeUI/button_gacha") or a caption shown on the screen
+//   tap <target>      click a Button, flip a Toggle, press an IMGUI button or a dialog button, or touch a collider
+//                     through the camera; the target is a GameObject path (its end is enough: "HomeUI/button_gacha")
+//                     or a caption shown on the screen
 //   tap x y           a touch at a screen point (pixels, 640 x 1136, y upwards): colliders under it through the
 //                     camera, and whatever reads the touch
 //   drag x1 y1 x2 y2  a touch that slides from one screen point to another

@@ -52,7 +52,7 @@ namespace Forest.Player
             return text != null ? text.text : null;
         }
 
-        /// <summary>Presses the named IMGUI button, dialog button, Button or Toggle.</summary>
+        /// <summary>Presses the named IMGUI button, dialog button, Button or Toggle, or touches the named collider.</summary>
         public static bool Tap(string target)
         {
             if (EngineHost.GUIShown.Contains("[" + target + "]"))
@@ -68,6 +68,14 @@ namespace Forest.Player
             }
             var shown = Shown().Where(t => t.GetComponent<Button>() != null || t.GetComponent<Toggle>() != null).ToList();
             var hit = shown.LastOrDefault(t => Names(t, target)) ?? shown.LastOrDefault(t => Caption(t) == target);
+            var collider = Shown().LastOrDefault(t => t.GetComponent<Collider>() != null && Names(t, target));
+            if (hit == null && collider != null)
+            {
+                // A touch where the camera sees it.
+                var point = (Vector2)Camera.main.WorldToScreenPoint(collider.position);
+                EngineHost.Touch(point, point);
+                return true;
+            }
             if (hit == null) { return false; }
             var button = hit.GetComponent<Button>();
             var toggle = hit.GetComponent<Toggle>();
@@ -98,7 +106,7 @@ namespace Forest.Player
                 || Shown().Any(t => Names(t, target) || (t.GetComponent<UnityEngine.UI.Text>() != null && t.GetComponent<UnityEngine.UI.Text>().text == target));
         }
 
-        /// <summary>Prints the active UI: texts, numbers, buttons and toggles with their paths, then IMGUI and the dialog.</summary>
+        /// <summary>Prints the active UI: texts, numbers, buttons, toggles and colliders with their paths, then IMGUI and the dialog.</summary>
         public static void Print()
         {
             foreach (var t in Shown())
@@ -107,8 +115,10 @@ namespace Forest.Player
                 var button = t.GetComponent<Button>();
                 var toggle = t.GetComponent<Toggle>();
                 var number = t.GetComponent<NumericView>();
-                if (text == null && button == null && toggle == null && number == null) { continue; }
+                var collider = t.GetComponent<Collider>();
+                if (text == null && button == null && toggle == null && number == null && collider == null) { continue; }
                 var line = PathOf(t);
+                if (collider != null) { line += " [collider]"; }
                 if (number != null) { line += " = " + number.CurrentValue; }
                 if (text != null && text.text.Length > 0) { line += " \"" + text.text.Replace("\n", "\\n") + "\""; }
                 if (button != null) { line += button.interactable && !Blocked(t) ? " [button]" : " [button, off]"; }

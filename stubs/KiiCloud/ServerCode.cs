@@ -150,7 +150,8 @@ namespace KiiCorp.Cloud.Storage
                 var cmd = request.GetString("cmd");
                 if (request.GetInt("sv") != BuildNumber || request.GetInt("av") != ServerCodeVersion) { throw new Failure(Result.OldVersion, "old client"); }
                 if (cmd != "Create" && cmd != "Login" && request.GetString("sid") != user.sessionID) { throw new Failure(Result.InvalidSessionID, "invalid session"); }
-                if (!request.IsNull("ev"))
+                // The flags a client sends once it has the user's data (not with the commands that begin a session).
+                if (!request.IsNull("ev") && cmd != "Create" && cmd != "Login" && cmd != "StartGame")
                 {
                     var ev = request.GetJsonArray("ev");
                     user.eventFlags = Enumerable.Range(0, ev.Length()).Select(ev.GetInt).ToArray();
@@ -253,8 +254,9 @@ namespace KiiCorp.Cloud.Storage
 
         static JsonArray Gacha(UserRecord user, string symbol)
         {
-            var gacha = Record("gacha", symbol);
-            var first = symbol == "first";
+            // A user's first premium draw is the free one ("first").
+            var first = symbol == "first" || (symbol == "premium_x1" && !user.freeGachaEnd);
+            var gacha = Record("gacha", first ? "first" : symbol);
             if (first)
             {
                 if (user.freeGachaEnd) { throw new Failure(Result.InvalidRequest, "the free gacha is done"); }

@@ -91,6 +91,7 @@ namespace UnityEngine
                 RunInvokes(b);
             }
             foreach (var animator in LiveComponents<Animator>()) { if (animator.enabled) { animator.Step(); } }
+            UI.ScrollRect.Step(LiveComponents<UI.ScrollRect>(), LiveComponents<UI.HorizontalLayoutGroup>());
             // What Update created gets its Start, then LateUpdate, in the same frame.
             behaviours = StartNew();
             foreach (var b in behaviours) { if (Runs(b)) { Message(b, "LateUpdate"); } }

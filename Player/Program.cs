@@ -12,7 +12,7 @@
 //   key <name>        a key of the device (key escape: the back key)
 //   pause | resume    the app is put aside or comes back
 //   wait <seconds>    run frames
-//   waitfor <target> [seconds]  run frames until the target is on the screen (60 s at most)
+//   waitfor <target>  run frames until the target is on the screen (60 s at most)
 //   show              print what is on the screen: active UI objects with their texts, buttons and toggles
 //   quit
 // The game's Debug log goes to standard output. The data folder (PlayerPrefs, cache, server stand-in) is the first
@@ -38,15 +38,7 @@ namespace Forest.Player
         {
             Console.OutputEncoding = Encoding.UTF8;
             EngineHost.DataPath = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "forest-player");
-            if (args.Length > 1 && args[1] == "veldanix")
-            {
-                new GameObject("VeldaNix").AddComponent<VeldaNixTestMenu>();
-            }
-            else
-            {
-                Object.Instantiate(Resources.Load<GameObject>("GlobalView"));
-                Object.Instantiate(Resources.Load<GameObject>("Application"));
-            }
+            Start(args.Length > 1 && args[1] == "veldanix");
 
             var commands = new BlockingCollection<string>();
             var reader = new Thread(() =>
@@ -72,6 +64,18 @@ namespace Forest.Player
             return 0;
         }
 
+        /// <summary>Puts the scene's objects in place as Unity's scene did: the game's, or the plugin's test scene.</summary>
+        public static void Start(bool testMenu)
+        {
+            if (testMenu)
+            {
+                new GameObject("VeldaNix").AddComponent<VeldaNixTestMenu>();
+                return;
+            }
+            Object.Instantiate(Resources.Load<GameObject>("GlobalView"));
+            Object.Instantiate(Resources.Load<GameObject>("Application"));
+        }
+
         static void Frame()
         {
             EngineHost.Frame();
@@ -92,7 +96,7 @@ namespace Forest.Player
                     {
                         EngineHost.Touch(new Vector2(x, y), new Vector2(x, y));
                     }
-                    else if (!ScreenText.Tap(rest)) { Console.WriteLine("nothing to tap: " + rest); }
+                    else if (!ScreenText.Tap(rest) && !ScreenText.Shows(rest)) { Console.WriteLine("nothing to tap: " + rest); }
                     return true;
                 case "drag":
                     var p = words.Skip(1).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
@@ -112,10 +116,8 @@ namespace Forest.Player
                     for (int i = 0; i < float.Parse(rest, CultureInfo.InvariantCulture) / Time.FrameStep; ++i) { Frame(); }
                     return true;
                 case "waitfor":
-                    var target = words[1];
-                    var seconds = words.Length > 2 ? float.Parse(words[2], CultureInfo.InvariantCulture) : 60f;
-                    for (int i = 0; i < seconds / Time.FrameStep && !ScreenText.Shows(target); ++i) { Frame(); }
-                    if (!ScreenText.Shows(target)) { Console.WriteLine("not shown: " + target); }
+                    for (int i = 0; i < 60f / Time.FrameStep && !ScreenText.Shows(rest); ++i) { Frame(); }
+                    if (!ScreenText.Shows(rest)) { Console.WriteLine("not shown: " + rest); }
                     return true;
                 case "show":
                     ScreenText.Print();

@@ -20,10 +20,13 @@ namespace Forest.Player
             return path == target || path.EndsWith("/" + target, StringComparison.Ordinal);
         }
 
-        /// <summary>Active objects, less the windows whose animation has them out ("OutWait").</summary>
+        /// <summary>Active objects, less the windows whose animation has them out or moving ("OutWait", "In", "Out"),
+        /// and less what a fade drawn over it covers.</summary>
         static Transform[] Shown()
         {
-            return Object.FindObjectsOfType<Transform>().Where(t => !Out(t)).ToArray();
+            var all = Object.FindObjectsOfType<Transform>();
+            var cover = Array.FindLastIndex(all, t => { var fade = t.GetComponent<Priratix.CustomFade>(); return fade != null && fade.CurrentColor.a > 0f; });
+            return all.Skip(cover + 1).Where(t => !Out(t)).ToArray();
         }
 
         static bool Out(Transform t)
@@ -31,7 +34,8 @@ namespace Forest.Player
             for (; t != null; t = t.parent)
             {
                 var animator = t.GetComponent<Animator>();
-                if (animator != null && animator.GetCurrentAnimatorStateInfo(0).IsName("OutWait")) { return true; }
+                var state = animator != null ? animator.GetCurrentAnimatorStateInfo(0) : default(AnimatorStateInfo);
+                if (animator != null && (state.IsName("OutWait") || state.IsName("In") || state.IsName("Out"))) { return true; }
             }
             return false;
         }
@@ -52,7 +56,8 @@ namespace Forest.Player
             return text != null ? text.text : null;
         }
 
-        /// <summary>Presses the named IMGUI button, dialog button, Button or Toggle, or touches the named collider.</summary>
+        /// <summary>Presses the named IMGUI button, dialog button, Button or Toggle, or touches the named collider;
+        /// false when there is none or it cannot be pressed now.</summary>
         public static bool Tap(string target)
         {
             if (EngineHost.GUIShown.Contains("[" + target + "]"))
@@ -83,7 +88,7 @@ namespace Forest.Player
             if (!selectable.enabled || !selectable.interactable || Blocked(hit))
             {
                 Console.WriteLine("not interactable: " + PathOf(hit));
-                return true;
+                return false;
             }
             try
             {

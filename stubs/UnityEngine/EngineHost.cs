@@ -70,6 +70,7 @@ namespace UnityEngine
             foreach (var root in s_roots.ToArray()) { DestroyNow(root); }
             s_roots.Clear();
             s_toDestroy.Clear();
+            Resources.Clear();
             QuitRequested = false;
             Time.Reset();
         }

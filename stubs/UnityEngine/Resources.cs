@@ -33,5 +33,8 @@ namespace UnityEngine
         }
 
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
+
+        /// <summary>A new player reads the folder again.</summary>
+        internal static void Clear() { s_loaded.Clear(); }
     }
 }

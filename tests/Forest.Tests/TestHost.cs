@@ -141,6 +141,56 @@ namespace Forest.Tests
             ExecuteServerCodeCommand.SessionID = command.Result is CreateCommand ? ((CreateCommand)command.Result).AssignedSessionID : ((StartGameCommand)command.Result).AssignedSessionID;
         }
 
+        /// <summary>
+        /// The game as the Player starts it (the scene's objects, Priratix.Application, RootScene), its asset setting
+        /// pointed at an asset server on the shipped bundles, driven through the screen as the Player's commands do.
+        /// </summary>
+        public sealed class PlayedGame : IDisposable
+        {
+            readonly Forest.AssetServer.AssetServer server;
+
+            public PlayedGame(string dataPath = null, bool testMenu = false)
+            {
+                server = StartAssetServer(Bundles);
+                File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "AssetBundleBaseURI.txt"), server.BaseUri);
+                Reset();
+                EngineHost.DataPath = DataPath = dataPath ?? EngineHost.DataPath;
+                Forest.Player.Program.Start(testMenu);
+            }
+
+            public string DataPath { get; private set; }
+
+            /// <summary>Runs frames until the condition holds (at most the given game seconds).</summary>
+            public void Until(Func<bool> condition, float seconds = 300f, string what = "the condition")
+            {
+                var ok = EngineHost.RunUntil(() => { Thread.Sleep(1); return condition(); }, (int)(seconds * 30));
+                Assert.True(ok, what + " did not come");
+            }
+
+            public void WaitFor(string target, float seconds = 300f)
+            {
+                Until(() => Forest.Player.ScreenText.Shows(target), seconds, target);
+            }
+
+            public void Wait(float seconds)
+            {
+                EngineHost.RunUntil(() => { Thread.Sleep(1); return false; }, (int)(seconds * 30));
+            }
+
+            /// <summary>Taps the target once it has been on the screen for half a second, again until it takes, as a player would.</summary>
+            public void Tap(string target)
+            {
+                WaitFor(target);
+                Wait(0.5f);
+                Until(() => Forest.Player.ScreenText.Tap(target), 60f, "a tap on " + target);
+            }
+
+            public void Dispose()
+            {
+                server.Dispose();
+            }
+        }
+
         class ScriptedApplication : MonoBehaviour, IApplication
         {
             public static Func<Scene, IEnumerable<IAction>> Body;

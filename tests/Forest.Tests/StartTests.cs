@@ -1,0 +1,90 @@
+using UnityEngine;
+using Xunit;
+using static Forest.Player.ScreenText;
+
+namespace Forest.Tests
+{
+    /// <summary>The start as the Player joins it: boot, title, account, Home and the menus reached from Home.</summary>
+    public class StartTests
+    {
+        /// <summary>A new player on a new data folder: title, terms, a new account and the login bonus, then Home.</summary>
+        static void FirstRun(TestHost.PlayedGame game)
+        {
+            game.WaitFor("TOUCH TO START");
+            game.Tap("TitleUI");
+            game.Tap("termsofuse_window/window/button_ok");
+            game.WaitFor("LoginBonus/window/button_ok");
+            Assert.True(Shows("1"));
+            game.Tap("LoginBonus/window/button_ok");
+            game.WaitFor("HomeUI/button_stage_select");
+        }
+
+        [Fact]
+        public void AFirstRunMakesTheAccountAndALaterRunLogsInWithItWithoutAnotherBonusThatDay()
+        {
+            string dataPath, token;
+            using (var game = new TestHost.PlayedGame())
+            {
+                FirstRun(game);
+                dataPath = game.DataPath;
+                token = PlayerPrefs.GetString("accessToken");
+                Assert.False(string.IsNullOrEmpty(token));
+                Assert.Equal(1, UserDataManager.Instance.BasicInfo.NumberOfMagicJems);
+            }
+            using (var game = new TestHost.PlayedGame(dataPath))
+            {
+                game.WaitFor("TOUCH TO START");
+                game.Tap("TitleUI");
+                game.WaitFor("HomeUI/button_stage_select");
+                Assert.False(Shows("termsofuse_window/window/button_ok"));
+                Assert.False(Shows("LoginBonus/window/button_ok"));
+                Assert.Equal(token, PlayerPrefs.GetString("accessToken"));
+                Assert.Equal(1, UserDataManager.Instance.BasicInfo.NumberOfMagicJems);
+            }
+        }
+    
+        const string DialogOk = "MessageDialog/window/buttons/button0";
+
+        /// <summary>From Home's stage button: chapter 1's story, level select, 1-1 on Normal, the tips.</summary>
+        static void ToFirstBattle(TestHost.PlayedGame game)
+        {
+            game.Tap("HomeUI/button_stage_select");
+            game.WaitFor("第1章 はじまりの森");
+            game.Tap("スキップ");
+            game.Tap("次へ");
+            game.Tap("chapterList/list/listButton");
+            game.Tap(DialogOk);
+            game.Tap("1-1 森の入口");
+            game.Tap("出撃");
+            game.Tap("TipsWindow/window/button_ok");
+        }
+
+        [Fact]
+        public void TheQuestFromHomeIsFoughtScoredAndEndsBackHomeAndTheChapterStoryPlaysOnce()
+        {
+            using (var game = new TestHost.PlayedGame())
+            {
+                FirstRun(game);
+                ToFirstBattle(game);
+                game.WaitFor("GameHUD/bomb/button_bomb");
+                game.WaitFor("menu_result_01_new/congrats", 600f);
+                var clear = UserDataManager.Instance.StageClearInfos["level_1_1"].GetLevelClearInfo(Difficulty.Normal);
+                Assert.Equal(1, clear.ClearCount);
+                game.WaitFor("menu_result_01_new/window/item_0/treasure_result/star_on");
+                game.Tap("次へ");
+                game.WaitFor("menu_result_02/window_result/message_plate/oya3/TotalExp/number");
+                Assert.Equal(50, UserDataManager.Instance.Units["swordman"].Exp);
+                game.Tap("次へ");
+                game.Tap(DialogOk);
+                game.Tap(DialogOk);
+                game.Tap(DialogOk);
+                game.Tap("backButton/button_back");
+                game.Wait(1f);
+                game.Tap("backButton/button_back");
+                game.Tap("HomeUI/button_stage_select");
+                game.WaitFor("chapterList/list/listButton");
+                Assert.False(Shows("scenarioMessageWindow/window/button"));
+            }
+        }
+    }
+}

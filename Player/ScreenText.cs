@@ -102,6 +102,13 @@ namespace Forest.Player
             return true;
         }
 
+        /// <summary>The text of the named object on the screen, or null.</summary>
+        public static string TextOf(string target)
+        {
+            var hit = Shown().LastOrDefault(t => Names(t, target) && t.GetComponent<UnityEngine.UI.Text>() != null);
+            return hit != null ? hit.GetComponent<UnityEngine.UI.Text>().text : null;
+        }
+
         /// <summary>The target is on the screen: an active object's path, a text, an IMGUI caption or a dialog.</summary>
         public static bool Shows(string target)
         {

@@ -218,8 +218,9 @@ namespace KiiCorp.Cloud.Storage
                     user.continueCount += 1;
                     return values.Put("continueCount", user.continueCount);
                 case "ApHeal":
+                    // As the client's confirmation says: the AP now plus a full AP.
                     Charge(user, Record("jem_cost", "ap_heal").GetProperty("jemCost").GetInt32());
-                    SetAp(user, MaxAp(user));
+                    SetAp(user, CurrentAp(user) + MaxAp(user));
                     return null;
                 case "BuyItem":
                     BuyItem(user, p);
@@ -372,6 +373,7 @@ namespace KiiCorp.Cloud.Storage
             if (user.receipts.Contains(orderId)) { return; }
             user.receipts.Add(orderId);
             user.purchasedJems += item.GetProperty("count").GetInt32() + (item.TryGetProperty("omake", out var o) ? o.GetInt32() : 0);
+            if (p.GetString("s") == "banner_off") { user.bannerView = false; }
         }
 
         /// <summary>The signature the store stand-in puts on a receipt.</summary>

@@ -65,7 +65,7 @@ namespace Forest.Tests
                 Assert.Equal("se", props.SEPropertySheet.Records[se].assetBundle);
             }
             foreach (var bgm in new[] { "home", "result", "stageSelect" }) { Assert.Equal("bgm", props.BGMPropertySheet.Records[bgm].assetBundle); }
-            Assert.Equal(6, props.ClassPropertySheet.Records.Count);
+            Assert.Equal(7, props.ClassPropertySheet.Records.Count);
             foreach (var symbol in new[] { "default", "poisonSlip", "fireSlip" }) { Assert.NotNull(props.AttackPropertySheet.Records[symbol]); }
             foreach (var symbol in new[] { "first", "x1", "x11", "premium_x1", "premium_x11" }) { Assert.True(props.GachaPropertySheet.Records[symbol].count > 0); }
             foreach (var symbol in new[] { "ap_heal", "boost", "continue" }) { Assert.True(props.JemCostPropertySheet.Records[symbol].jemCost > 0); }

@@ -1,3 +1,4 @@
+using Priratix;
 using UnityEngine;
 using Xunit;
 using static Forest.Player.ScreenText;
@@ -84,6 +85,78 @@ namespace Forest.Tests
                 game.Tap("HomeUI/button_stage_select");
                 game.WaitFor("chapterList/list/listButton");
                 Assert.False(Shows("scenarioMessageWindow/window/button"));
+            }
+        }
+    
+        static void EnterMovingId(TestHost.PlayedGame game, string id)
+        {
+            game.Tap("menu_option/button_load");
+            foreach (var digit in id) { game.Tap("numericInputWindow/window/keys/" + digit); }
+            game.Tap("numericInputWindow/window/button_ok");
+        }
+
+        [Fact]
+        public void OptionsMuteTheMusicAndMoveTheAccountByItsIdToAnotherDataFolderButNotByAWrongId()
+        {
+            string id, token, server;
+            using (var game = new TestHost.PlayedGame())
+            {
+                FirstRun(game);
+                game.Tap("HomeUI/under/button_option");
+                game.Tap("menu_option/sound/button_off");
+                game.Wait(2f);
+                Assert.True(UserDataManager.Instance.BasicInfo.Mute);
+                Assert.Equal(0.0, SoundManager.Instance.CurrentBGM.volume, 3);
+                game.Tap("menu_option/button_save");
+                game.WaitFor("movingIDDialog/window/button_ok");
+                id = TextOf("movingIDDialog/window/id");
+                game.Tap("movingIDDialog/window/button_ok");
+                token = PlayerPrefs.GetString("accessToken");
+                server = System.IO.Path.Combine(game.DataPath, "kii-server");
+            }
+            using (var game = new TestHost.PlayedGame())
+            {
+                foreach (var file in System.IO.Directory.GetFiles(server))
+                {
+                    var copy = System.IO.Path.Combine(game.DataPath, "kii-server", System.IO.Path.GetFileName(file));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(copy));
+                    System.IO.File.Copy(file, copy);
+                }
+                FirstRun(game);
+                Assert.NotEqual(token, PlayerPrefs.GetString("accessToken"));
+                game.Tap("HomeUI/under/button_option");
+                var wrong = id == "11111111" ? "22222222" : "11111111";
+                EnterMovingId(game, wrong);
+                game.WaitFor(DialogOk);
+                Assert.Contains(wrong, TextOf("MessageDialog/window/body"));
+                game.Tap(DialogOk);
+                EnterMovingId(game, id);
+                game.Tap(DialogOk);
+                game.WaitFor("TOUCH TO START");
+                Assert.Equal(token, PlayerPrefs.GetString("accessToken"));
+                game.Tap("TitleUI");
+                game.WaitFor("HomeUI/button_stage_select");
+            }
+        }
+
+        [Fact]
+        public void CreditsOpenAndGoBackAndTheBackKeyAsksBeforeQuitting()
+        {
+            using (var game = new TestHost.PlayedGame())
+            {
+                FirstRun(game);
+                game.Tap("HomeUI/under/button_credit");
+                game.WaitFor("menu_staff/title");
+                game.Tap("backButton/button_back");
+                game.WaitFor("HomeUI/button_stage_select");
+                Assert.False(Shows("menu_staff/title"));
+                EngineHost.PressKey(KeyCode.Escape);
+                game.Tap("キャンセル");
+                game.Wait(1f);
+                Assert.False(EngineHost.QuitRequested);
+                EngineHost.PressKey(KeyCode.Escape);
+                game.Tap("終了");
+                game.Until(() => EngineHost.QuitRequested, 5f, "the quit");
             }
         }
     }

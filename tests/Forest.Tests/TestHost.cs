@@ -185,6 +185,17 @@ namespace Forest.Tests
                 Until(() => Forest.Player.ScreenText.Tap(target), 60f, "a tap on " + target);
             }
 
+            /// <summary>Changes what the server stand-in keeps of the user; the game sees it with its next command.</summary>
+            public void EditUser(Action<KiiCorp.Cloud.Storage.ServerCode.UserRecord> edit)
+            {
+                foreach (var file in Directory.GetFiles(Path.Combine(DataPath, "kii-server"), "*.json"))
+                {
+                    var user = KiiCorp.Cloud.Storage.ServerCode.Accounts.Find(Path.GetFileNameWithoutExtension(file));
+                    edit(user);
+                    File.WriteAllText(file, System.Text.Json.JsonSerializer.Serialize(user));
+                }
+            }
+
             public void Dispose()
             {
                 server.Dispose();

@@ -161,7 +161,7 @@ namespace Forest
 
         private void OnChangeVolume(OptionMenu.SoundVolume setting)
         {
-            var mute = setting == OptionMenu.SoundVolume.Off ? false : true;
+            var mute = setting == OptionMenu.SoundVolume.Off;
 
             var diff = mute != UserDataManager.Instance.BasicInfo.Mute;
 

@@ -71,7 +71,7 @@ namespace Forest.Tests
         }
     
         /// <summary>A player past the first level and the free draw, with jems; the third saved party has no princess.</summary>
-        static TestHost.PlayedGame Veteran()
+        internal static TestHost.PlayedGame Veteran(System.Action<KiiCorp.Cloud.Storage.ServerCode.UserRecord> more = null)
         {
             var first = new TestHost.PlayedGame();
             first.WaitFor("TOUCH TO START");
@@ -85,6 +85,7 @@ namespace Forest.Tests
                 user.freeGachaEnd = true;
                 user.giftJems = 10;
                 user.clears["level_1_1"] = new[] { new KiiCorp.Cloud.Storage.ServerCode.LevelRecord { tryCount = 1, clearCount = 1, starMask = 7 }, new KiiCorp.Cloud.Storage.ServerCode.LevelRecord(), new KiiCorp.Cloud.Storage.ServerCode.LevelRecord() };
+                if (more != null) { more(user); }
             }, first);
             UserDataManager.Instance.Parties[2].Members[0] = "swordman";
             return game;
@@ -167,6 +168,47 @@ namespace Forest.Tests
                 game.Tap(DialogOk);
                 game.Until(() => !Object.FindObjectsOfType<Button>().Single(b => b.name == "banner_off").interactable, 10f, "the restored removal");
                 Assert.True(UserDataManager.Instance.GetAlreadyOwnedPoff());
+            }
+        }
+    
+        [Fact]
+        public void AGachaDrawSpendsJemsAddsTheUnitAndShowsItAndWithTooFewJemsTheShopIsOffered()
+        {
+            using (var game = Veteran())
+            {
+                var owned = UserDataManager.Instance.Units.Values.Sum(u => 1 + u.Awakeness);
+                game.Tap("HomeUI/button_gacha");
+                game.Tap("menu_gacha/x1");
+                game.Tap("jemUseConfirm/window/button_ok");
+                game.WaitFor("gacha/guide", 30f);
+                Assert.Equal(5, UserDataManager.Instance.BasicInfo.NumberOfMagicJems);
+                Assert.Equal(owned + 1, UserDataManager.Instance.Units.Values.Sum(u => 1 + u.Awakeness));
+                EngineHost.Touch(new Vector2(320f, 500f), new Vector2(320f, 500f));
+                game.Tap("menu_get_unit/button_next");
+                game.Tap("menu_gacha/x1");
+                game.Tap("jemUseConfirm/window/button_ok");
+                game.WaitFor("gacha/guide", 30f);
+                EngineHost.Touch(new Vector2(320f, 500f), new Vector2(320f, 500f));
+                game.Tap("menu_get_unit/button_next");
+                game.Tap("menu_gacha/x1");
+                game.WaitFor(DialogNo);
+                Assert.Equal(MessageManager.Instance.Messages["shop_jump"].Texts[0].Tokens.ToPlainText(), TextOf("MessageDialog/window/body"));
+                Assert.Equal(0, UserDataManager.Instance.BasicInfo.NumberOfMagicJems);
+            }
+        }
+
+        [Fact]
+        public void TheEncyclopediaFiltersByClassAndCountsTheOwnedUnits()
+        {
+            using (var game = Veteran())
+            {
+                game.Tap("HomeUI/button_unit_information");
+                game.WaitFor("UnitList/list/unit0");
+                var catchable = PropertyManager.Instance.UnitPropertySheet.Records.Count(u => u == u.CaptureAs);
+                Assert.Equal(UserDataManager.Instance.Units.Count * 100 / catchable, Object.FindObjectsOfType<NumericView>().Single(v => v.name == "menu_zukan").CurrentValue);
+                Assert.Equal(UnitListViewer.GetSortedUnitList("sword").Count(), Object.FindObjectsOfType<UnitListNode>().Count());
+                game.Tap("classFilter/mage");
+                game.Until(() => Object.FindObjectsOfType<UnitListNode>().Select(n => n.unitSymbol).OrderBy(x => x).SequenceEqual(UnitListViewer.GetSortedUnitList("mage").Select(u => u.symbol).OrderBy(x => x)), 10f, "the mage list");
             }
         }
     }

@@ -9,7 +9,7 @@ namespace Forest.Tests
     public class StartTests
     {
         /// <summary>A new player on a new data folder: title, terms, a new account and the login bonus, then Home.</summary>
-        static void FirstRun(TestHost.PlayedGame game)
+        internal static void FirstRun(TestHost.PlayedGame game)
         {
             game.WaitFor("TOUCH TO START");
             game.Tap("TitleUI");
@@ -47,7 +47,7 @@ namespace Forest.Tests
         const string DialogOk = "MessageDialog/window/buttons/button0";
 
         /// <summary>From Home's stage button: chapter 1's story, level select, 1-1 on Normal, the tips.</summary>
-        static void ToFirstBattle(TestHost.PlayedGame game)
+        internal static void ToFirstBattle(TestHost.PlayedGame game)
         {
             game.Tap("HomeUI/button_stage_select");
             game.WaitFor("第1章 はじまりの森");

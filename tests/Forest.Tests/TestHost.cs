@@ -178,9 +178,9 @@ namespace Forest.Tests
             }
 
             /// <summary>Taps the target once it has been on the screen for half a second, again until it takes, as a player would.</summary>
-            public void Tap(string target)
+            public void Tap(string target, float seconds = 300f)
             {
-                WaitFor(target);
+                WaitFor(target, seconds);
                 Wait(0.5f);
                 Until(() => Forest.Player.ScreenText.Tap(target), 60f, "a tap on " + target);
             }

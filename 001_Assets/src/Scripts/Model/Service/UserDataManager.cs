@@ -76,10 +76,7 @@ namespace Forest
 				for (int i = 0; i < clearData.levelClearInfoTable.Length; ++i)
 				{
 					var level = clearData.levelClearInfoTable[i];
-					if (level.tryCount > 0)
-					{
-						info.SetLevelClearInfo((Difficulty)i, new LevelClearInfo { TryCount = level.tryCount, ClearCount = level.clearCount, StarMask = level.starMask });
-					}
+					info.SetLevelClearInfo((Difficulty)i, new LevelClearInfo { TryCount = level.tryCount, ClearCount = level.clearCount, StarMask = level.starMask });
 				}
 				StageClearInfos.Add(info.Symbol, info);
 			}

@@ -1,0 +1,77 @@
+using System.Linq;
+using Priratix;
+using UnityEngine;
+using Xunit;
+using static Forest.Player.ScreenText;
+
+namespace Forest.Tests
+{
+    /// <summary>The quest scenes as the Player plays them: the battle's HUD, the continue offer, the shows after a battle.</summary>
+    public class QuestTests
+    {
+        const string DialogOk = "MessageDialog/window/buttons/button0";
+
+        [Fact]
+        public void TheWaveIsLaidOutATouchSlidesAMemberTheBombFiresAndPauseRetireGivesUp()
+        {
+            using (var game = new TestHost.PlayedGame())
+            {
+                StartTests.FirstRun(game);
+                StartTests.ToFirstBattle(game);
+                game.Tap("GameHUD/button_pause");
+                var manager = GameManager.Instance;
+                Assert.Equal(new[] { "slime", "goblin" }, manager.Enemies.Select(e => e.Property.symbol));
+                Assert.Equal(new Location(8, 0), manager.Enemies.First().Location);
+                Assert.Equal(Direction.Up, manager.Enemies.Last().Direction);
+
+                // the pause menu's way back, then a slide into the empty centre
+                game.Tap("pauseMenu/window/button_back");
+                var centre = new Location(0, 0);
+                Assert.DoesNotContain(manager.Party.Members, m => m.Location == centre);
+                var screen = GlobalView.Instance.MainCamera.WorldToScreenPoint(Vector3.zero);
+                EngineHost.Touch(new Vector2(screen.x, screen.y + 200f), new Vector2(screen.x, screen.y));
+                game.Until(() => manager.Party.Members.Any(m => m.Location == centre), 5f, "a member in the centre");
+
+                game.Tap("GameHUD/bomb/button_bomb");
+                Assert.Equal(2, manager.BombCount);
+                Assert.True(GameView.Instance.ExtraAttackIsRunning);
+                game.Until(() => !GameView.Instance.ExtraAttackIsRunning, 10f, "the end of the extra attack");
+                Assert.Contains(manager.Enemies, e => e.Hp < e.Status.MaxHp);
+
+                game.Tap("GameHUD/button_pause");
+                game.Tap("pauseMenu/window/button_escape");
+                game.Tap(DialogOk);
+                game.Until(() => manager.Result == EndKind.GiveUp, 10f, "the give-up");
+                game.WaitFor("1-1 森の入口");
+                Assert.Equal(0, UserDataManager.Instance.StageClearInfos["level_1_1"].GetLevelClearInfo(Difficulty.Normal).ClearCount);
+            }
+        }
+    
+        [Fact]
+        public void ADefeatOffersToContinueWhichRevivesThePartyForJemsAndGivingUpEndsTheQuest()
+        {
+            // Hell, where the enemies are far stronger than a new party
+            var cleared = new KiiCorp.Cloud.Storage.ServerCode.LevelRecord { tryCount = 1, clearCount = 1, starMask = 7 };
+            using (var game = MenuTests.Veteran(user => user.clears["level_1_2"] = new[] { cleared, cleared, new KiiCorp.Cloud.Storage.ServerCode.LevelRecord() }))
+            {
+                game.Tap("HomeUI/button_stage_select");
+                game.Tap("chapterList/list/listButton");
+                game.Tap("levelList/difficulty/hell");
+                game.Tap("1-2 小道");
+                game.Tap("出撃");
+                game.Tap("PartyOrganizeMenu/button_ok");
+                game.Tap("gameStartConfirm/window/button_ok");
+                game.Tap("TipsWindow/window/button_ok");
+                Assert.Equal(Difficulty.Hell, GameManager.Instance.Difficulty);
+                game.Tap("continue_window/lose_window/button_continue", 900f);
+                game.Tap("jemUseConfirm/window/button_ok");
+                game.Until(() => UserDataManager.Instance.BasicInfo.NumberOfMagicJems == 5, 10f, "the continue's jems");
+                game.Until(() => GameManager.Instance.IsRunning && GameManager.Instance.Party.Members.All(m => m.Hp == m.Status.MaxHp), 60f, "the revived party");
+                game.Tap("continue_window/lose_window/button_give_up", 900f);
+                game.WaitFor("1-2 小道");
+                Assert.Equal(5, UserDataManager.Instance.BasicInfo.NumberOfMagicJems);
+                Assert.Equal(0, UserDataManager.Instance.StageClearInfos["level_1_2"].GetLevelClearInfo(Difficulty.Hell).ClearCount);
+            }
+        }
+    }
+}

@@ -260,5 +260,41 @@ namespace Forest.Tests
                 }
             }
         }
+    
+        [Fact]
+        public void StarsCountTheWinTheLevelsConditionAndForABombFreeLevelNoBomb()
+        {
+            TestHost.Run(Stars);
+        }
+
+        IEnumerable<IAction> Stars(Scene scene)
+        {
+            foreach (var step in Battle(scene, "level_1_5")) { yield return step; }
+            var manager = GameManager.Instance;
+            var stars = VictoryConditionManager.Instance;
+            foreach (var member in party.Members) { new RecordingView(member); }
+            var orc = NewEnemy(0, "orc", new Location(8, 0), Direction.Left, 100f);
+            var clears = UserDataManager.Instance.StageClearInfos["level_1_5"] = new StageClearInfo("level_1_5");
+            clears.SetLevelClearInfo(Difficulty.Normal, new LevelClearInfo { TryCount = 1 });
+            var game = new GameScene(party, 1, "level_1_5", Difficulty.Normal, -1, false);
+            System.Func<System.Action, GameResult, int> play = (during, result) =>
+            {
+                manager.Initialize(Difficulty.Normal, game.CurrentQuest, party, -1);
+                manager.SetupWave(new[] { orc });
+                manager.Start();
+                stars.OnBeginGame(game);
+                stars.OnBeginWave();
+                during();
+                stars.OnEndWave();
+                stars.OnEndGame(result);
+                return stars.StarMask;
+            };
+            Assert.Equal(7, play(() => { }, GameResult.Win));
+            Assert.Equal(3, play(() => manager.BombCount = 2, GameResult.Win));
+            Assert.Equal(1, play(() => party.Members[1].Damage(orc, null, 9999), GameResult.Win));
+            Assert.Equal(0, play(() => { }, GameResult.Lose));
+            foreach (var member in party.Members) { member.Hp = member.Status.MaxHp; }
+            yield break;
+        }
     }
 }

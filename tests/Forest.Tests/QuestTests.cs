@@ -73,5 +73,40 @@ namespace Forest.Tests
                 Assert.Equal(0, UserDataManager.Instance.StageClearInfos["level_1_2"].GetLevelClearInfo(Difficulty.Hell).ClearCount);
             }
         }
+    
+        [Fact]
+        public void TheAwakeningShowAndTheUnitGainShowRunToTheirEnd()
+        {
+            TestHost.Run(AwakeningAndGain, 20000);
+        }
+
+        System.Collections.Generic.IEnumerable<IAction> AwakeningAndGain(Scene scene)
+        {
+            foreach (var step in TestHost.AsMainScene(scene)) { yield return step; }
+            var unit = UserDataManager.Instance.Units["swordman"];
+            unit.Awakeness = 1;
+            var shown = new string[1];
+            new CoroutineProcessor(Awaken(shown));
+            yield return new UnitAwakeScene(unit);
+            Assert.Equal(unit.Property.name, shown[0]);
+
+            new CoroutineProcessor(Gain());
+            yield return new UnitGainScene(unit);
+            Assert.False(Shows("menu_get_unit/button_next"));
+        }
+
+        static System.Collections.Generic.IEnumerable<IAction> Awaken(string[] shown)
+        {
+            yield return new Until(() => Shows("menu_awakening/button_next"));
+            shown[0] = TextOf("unit_parameters/window/name");
+            foreach (var step in TestHost.TapWhenShown("menu_awakening/button_next")) { yield return step; }
+        }
+
+        static System.Collections.Generic.IEnumerable<IAction> Gain()
+        {
+            yield return new Until(() => Shows("gacha/guide"));
+            EngineHost.Touch(new Vector2(320f, 500f), new Vector2(320f, 500f));
+            foreach (var step in TestHost.TapWhenShown("menu_get_unit/button_next")) { yield return step; }
+        }
     }
 }

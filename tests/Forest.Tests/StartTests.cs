@@ -1,3 +1,4 @@
+using System.Linq;
 using Priratix;
 using UnityEngine;
 using Xunit;
@@ -79,6 +80,7 @@ namespace Forest.Tests
                 game.Tap(DialogOk);
                 game.Tap(DialogOk);
                 game.Tap(DialogOk);
+                Assert.True(Object.FindObjectsOfType<UnityEngine.UI.Toggle>().Single(t => t.name == "hard").interactable);
                 game.Tap("backButton/button_back");
                 game.Wait(1f);
                 game.Tap("backButton/button_back");

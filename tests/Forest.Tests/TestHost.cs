@@ -202,6 +202,29 @@ namespace Forest.Tests
             }
         }
 
+        /// <summary>Signs in and sets up what MainScene has before its scenes run: bundles, the HUD, the back button, the dialog's sounds.</summary>
+        public static IEnumerable<IAction> AsMainScene(Scene scene)
+        {
+            foreach (var step in SignIn(scene)) { yield return step; }
+            yield return scene.LoadAssetBundles("ui/menu", "ui/veldanix", "units", "ui/font");
+            foreach (var view in new[] { "menu_base:common_hud", "menu_back:backButton" })
+            {
+                var load = scene.LoadAsset<GameObject>("ui/menu", view.Split(':')[0]);
+                yield return load;
+                scene.InstantiateGameObject(load.Result, GlobalView.Instance.UIRoot, view.Split(':')[1]);
+            }
+            yield return BackButton.Instance.SetUp();
+            yield return MessageDialog.Instance.Setup();
+        }
+
+        /// <summary>Taps the target once it has been on the screen for half a second, as a player would.</summary>
+        public static IEnumerable<IAction> TapWhenShown(string target)
+        {
+            yield return new Until(() => Forest.Player.ScreenText.Shows(target));
+            yield return new Priratix.Timer(0.5f);
+            yield return new Until(() => Forest.Player.ScreenText.Tap(target));
+        }
+
         class ScriptedApplication : MonoBehaviour, IApplication
         {
             public static Func<Scene, IEnumerable<IAction>> Body;

@@ -12,7 +12,7 @@
 //   key <name>        a key of the device (key escape: the back key)
 //   pause | resume    the app is put aside or comes back
 //   wait <seconds>    run frames
-//   waitfor <target>  run frames until the target is on the screen (60 s at most)
+//   waitfor <target>  run frames until the target is on the screen (60 s at most), and half a second more
 //   show              print what is on the screen: active UI objects with their texts, buttons and toggles
 //   quit
 // The game's Debug log goes to standard output. The data folder (PlayerPrefs, cache, server stand-in) is the first
@@ -118,6 +118,7 @@ namespace Forest.Player
                 case "waitfor":
                     for (int i = 0; i < 60f / Time.FrameStep && !ScreenText.Shows(rest); ++i) { Frame(); }
                     if (!ScreenText.Shows(rest)) { Console.WriteLine("not shown: " + rest); }
+                    for (int i = 0; i < 0.5f / Time.FrameStep; ++i) { Frame(); }
                     return true;
                 case "show":
                     ScreenText.Print();

@@ -65,8 +65,9 @@ namespace Forest.Tests
                 game.Tap("1-1 森の入口");
                 game.Tap("出撃");
                 game.WaitFor("TipsWindow/window/button_ok");
-                Assert.Equal("level_1_1", GameManager.Instance.LevelInfo.symbol);
-                Assert.Equal(Difficulty.Normal, GameManager.Instance.Difficulty);
+                var scene = Priratix.Application.Instance.RootScene.TraverseSceneTree().OfType<GameScene>().Single();
+                Assert.Equal("level_1_1", scene.CurrentQuest.symbol);
+                Assert.Equal(Difficulty.Normal, scene.Difficulty);
             }
         }
     

@@ -62,7 +62,7 @@ namespace Forest.Tests
                 game.Tap("PartyOrganizeMenu/button_ok");
                 game.Tap("gameStartConfirm/window/button_ok");
                 game.Tap("TipsWindow/window/button_ok");
-                Assert.Equal(Difficulty.Hell, GameManager.Instance.Difficulty);
+                Assert.Equal(Difficulty.Hell, Priratix.Application.Instance.RootScene.TraverseSceneTree().OfType<GameScene>().Single().Difficulty);
                 game.Tap("continue_window/lose_window/button_continue", 900f);
                 game.Tap("jemUseConfirm/window/button_ok");
                 game.Until(() => UserDataManager.Instance.BasicInfo.NumberOfMagicJems == 5, 10f, "the continue's jems");

@@ -69,7 +69,7 @@ namespace Forest.Player
         {
             if (testMenu)
             {
-                new GameObject("VeldaNix").AddComponent<VeldaNixTestMenu>();
+                new GameObject("VeldaNixTestMenu").AddComponent<VeldaNixTestMenu>();
                 return;
             }
             Object.Instantiate(Resources.Load<GameObject>("GlobalView"));

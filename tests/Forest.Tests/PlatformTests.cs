@@ -86,27 +86,17 @@ namespace Forest.Tests
         }
 
         [Fact]
-        public void TheTestMenuPublishesFromItsPublishMenuAndStops()
+        public void TheTestSceneMenuPublishesFromItsPublishMenuAndStops()
         {
-            TestHost.Run(TestMenu);
-        }
-
-        IEnumerable<IAction> TestMenu(Scene scene)
-        {
-            new GameObject("TestMenu", typeof(VeldaNixTestMenu));
-            yield return null;
-            Assert.Contains("[Publish Menu >]", EngineHost.GUIShown);
-            EngineHost.ClickGUI("Publish Menu >");
-            yield return null;
-            EngineHost.ClickGUI("Show PublishView");
-            yield return null;
-            Assert.True(VeldaNix.SharedInstance.Publisher.IsPublishing);
-            yield return null;
-            EngineHost.ClickGUI("Stop Publishing");
-            yield return null;
-            Assert.Null(VeldaNix.SharedInstance.Publisher);
-            yield return null;
-            Assert.Contains("[Show PublishView]", EngineHost.GUIShown);
+            using (var game = new TestHost.PlayedGame(testMenu: true))
+            {
+                game.Tap("Publish Menu >");
+                game.Tap("Show PublishView");
+                game.Until(() => VeldaNix.SharedInstance.Publisher != null && VeldaNix.SharedInstance.Publisher.IsPublishing, 5f, "the broadcast");
+                game.Tap("Stop Publishing");
+                game.Until(() => VeldaNix.SharedInstance.Publisher == null, 5f, "the stop");
+                game.WaitFor("Show PublishView");
+            }
         }
 
         [Fact]

@@ -161,5 +161,46 @@ namespace Forest.Tests
                 game.Until(() => EngineHost.QuitRequested, 5f, "the quit");
             }
         }
+    
+        [Fact]
+        public void TheEndingPlaysOnceLevel10_5IsCleared()
+        {
+            using (var game = MenuTests.Veteran(user =>
+            {
+                user.eventFlags = new[] { 0x3FF, 0x1FE };
+                foreach (var level in PropertyManager.Instance.QuestPropertySheet.Records.Where(q => q.symbol != "level_10_5"))
+                {
+                    user.clears[level.symbol] = new[] { new KiiCorp.Cloud.Storage.ServerCode.LevelRecord { tryCount = 1, clearCount = 1, starMask = 7 }, new KiiCorp.Cloud.Storage.ServerCode.LevelRecord(), new KiiCorp.Cloud.Storage.ServerCode.LevelRecord() };
+                }
+            }))
+            {
+                game.Tap("HomeUI/button_stage_select");
+                game.Tap("第10章");
+                game.Tap("10-5 主の間");
+                game.Tap("出撃");
+                game.Tap("PartyOrganizeMenu/button_ok");
+                game.Tap("gameStartConfirm/window/button_ok");
+                game.Tap("TipsWindow/window/button_ok");
+                // the battle itself is another test's: here the enemies fall as they come
+                game.Until(() =>
+                {
+                    var manager = GameManager.Instance;
+                    if (manager.IsRunning)
+                    {
+                        foreach (var enemy in manager.ActiveEnemies.ToList()) { enemy.Damage(manager.Party.Members.OfType<Princess>().First(), null, 999999); }
+                    }
+                    return Shows("menu_result_01_new/congrats");
+                }, 900f, "the win");
+                game.Tap("次へ", 60f);
+                game.Tap("次へ", 120f);
+                game.WaitFor("gacha/guide", 60f);
+                EngineHost.Touch(new Vector2(320f, 500f), new Vector2(320f, 500f));
+                game.Tap("menu_get_unit/button_next");
+                game.WaitFor("終章 森の夜明け");
+                game.Tap("スキップ");
+                game.Tap("次へ");
+                game.Until(() => UserDataManager.Instance.BasicInfo.GetEventFlag(EventFlags.MainScenarioEnding), 10f, "the ending's flag");
+            }
+        }
     }
 }

@@ -193,10 +193,14 @@ namespace Forest.Tests
                 }, 900f, "the win");
                 game.Tap("次へ", 60f);
                 game.Tap("次へ", 120f);
-                game.WaitFor("gacha/guide", 60f);
-                EngineHost.Touch(new Vector2(320f, 500f), new Vector2(320f, 500f));
-                game.Tap("menu_get_unit/button_next");
-                game.WaitFor("終章 森の夜明け");
+                // the treasure unit, and a captured one if the capture came, join first
+                var frame = 0;
+                game.Until(() =>
+                {
+                    if (++frame % 30 == 0 && Shows("gacha/guide")) { EngineHost.Touch(new Vector2(320f, 500f), new Vector2(320f, 500f)); }
+                    if (frame % 30 == 15 && Shows("menu_get_unit/button_next")) { Tap("menu_get_unit/button_next"); }
+                    return Shows("終章 森の夜明け");
+                }, 300f, "the ending");
                 game.Tap("スキップ");
                 game.Tap("次へ");
                 game.Until(() => UserDataManager.Instance.BasicInfo.GetEventFlag(EventFlags.MainScenarioEnding), 10f, "the ending's flag");

@@ -27,7 +27,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using UnityEngine;
-using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace Forest.Player

@@ -20,11 +20,7 @@ namespace Forest.Tests
             if (first == null)
             {
                 first = new TestHost.PlayedGame();
-                first.WaitFor("TOUCH TO START");
-                first.Tap("TitleUI");
-                first.Tap("termsofuse_window/window/button_ok");
-                first.Tap("LoginBonus/window/button_ok");
-                first.WaitFor("HomeUI/button_stage_select");
+                StartTests.FirstRun(first);
             }
             first.EditUser(edit);
             first.Dispose();
@@ -74,12 +70,6 @@ namespace Forest.Tests
         /// <summary>A player past the first level and the free draw, with jems; the third saved party has no princess.</summary>
         internal static TestHost.PlayedGame Veteran(System.Action<KiiCorp.Cloud.Storage.ServerCode.UserRecord> more = null)
         {
-            var first = new TestHost.PlayedGame();
-            first.WaitFor("TOUCH TO START");
-            first.Tap("TitleUI");
-            first.Tap("termsofuse_window/window/button_ok");
-            first.Tap("LoginBonus/window/button_ok");
-            first.WaitFor("HomeUI/button_stage_select");
             var game = AtHome(user =>
             {
                 user.eventFlags = new[] { 1, 0x1FE };
@@ -87,7 +77,7 @@ namespace Forest.Tests
                 user.giftJems = 10;
                 user.clears["level_1_1"] = new[] { new KiiCorp.Cloud.Storage.ServerCode.LevelRecord { tryCount = 1, clearCount = 1, starMask = 7 }, new KiiCorp.Cloud.Storage.ServerCode.LevelRecord(), new KiiCorp.Cloud.Storage.ServerCode.LevelRecord() };
                 if (more != null) { more(user); }
-            }, first);
+            });
             UserDataManager.Instance.Parties[2].Members[0] = "swordman";
             return game;
         }

@@ -17,8 +17,6 @@ namespace UnityEngine.UI
         public MovementType movementType { get; set; } = MovementType.Elastic;
         public Vector2 velocity { get; set; }
         public float verticalNormalizedPosition { get; set; } = 1f;
-        public bool horizontal { get; set; } = true;
-        public bool vertical { get; set; } = true;
 
         static Vector3? s_last;
 
@@ -30,7 +28,7 @@ namespace UnityEngine.UI
                 var delta = Input.mousePosition - s_last.Value;
                 foreach (var scroll in scrolls.Where(s => s.enabled && s.content != null))
                 {
-                    scroll.content.localPosition += new Vector3(scroll.horizontal ? delta.x : 0f, scroll.vertical ? delta.y : 0f, 0f);
+                    scroll.content.localPosition += new Vector3(delta.x, delta.y, 0f);
                 }
             }
             s_last = Input.GetMouseButton(0) ? Input.mousePosition : (Vector3?)null;

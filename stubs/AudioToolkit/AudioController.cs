@@ -62,9 +62,13 @@ public class AudioObject : MonoBehaviour
     AudioItem m_item;
     int m_index;
     float m_volume = 1f;
+    AudioSource m_source;
+
+    /// <summary>The source it plays on, kept past Stop (the toolkit pools a stopped object, so setting it stays harmless).</summary>
+    AudioSource source { get { return m_source ?? (m_source = GetComponent<AudioSource>()); } }
 
     /// <summary>The sub-item now playing.</summary>
-    public AudioClip currentClip { get { return GetComponent<AudioSource>().clip; } }
+    public AudioClip currentClip { get { return source.clip; } }
 
     public float volume
     {
@@ -72,7 +76,7 @@ public class AudioObject : MonoBehaviour
         set
         {
             m_volume = value;
-            GetComponent<AudioSource>().volume = value * (AudioController.Instance != null ? AudioController.Instance.Volume : 1f);
+            source.volume = value * (AudioController.Instance != null ? AudioController.Instance.Volume : 1f);
         }
     }
 
@@ -85,7 +89,6 @@ public class AudioObject : MonoBehaviour
     void PlayAt(int index)
     {
         m_index = index;
-        var source = GetComponent<AudioSource>();
         source.clip = m_item.subItems[index].Clip;
         source.loop = index == m_item.subItems.Count - 1;
         source.Play();
@@ -93,14 +96,14 @@ public class AudioObject : MonoBehaviour
 
     void Update()
     {
-        if (m_item != null && !GetComponent<AudioSource>().isPlaying && m_index < m_item.subItems.Count - 1) { PlayAt(m_index + 1); }
+        if (m_item != null && !source.isPlaying && m_index < m_item.subItems.Count - 1) { PlayAt(m_index + 1); }
     }
 
-    public bool IsPlaying() { return m_item != null && GetComponent<AudioSource>().isPlaying; }
+    public bool IsPlaying() { return m_item != null && source.isPlaying; }
 
     public void Stop()
     {
-        GetComponent<AudioSource>().Stop();
+        source.Stop();
         m_item = null;
         Destroy(gameObject);
     }

@@ -109,6 +109,9 @@ namespace Forest.Tests
                 game.Wait(2f);
                 Assert.True(UserDataManager.Instance.BasicInfo.Mute);
                 Assert.Equal(0.0, SoundManager.Instance.CurrentBGM.volume, 3);
+                game.Tap("backButton/button_back");
+                game.WaitFor("HomeUI/button_stage_select");
+                game.Tap("HomeUI/under/button_option");
                 game.Tap("menu_option/button_save");
                 game.WaitFor("movingIDDialog/window/button_ok");
                 id = TextOf("movingIDDialog/window/id");

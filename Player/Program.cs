@@ -2,9 +2,9 @@
 // place (the Resources views GlobalView and Application: Priratix.Application with ForestApplication, the Kii SDK's
 // object and PushManager), then runs frames (1/30 s each) until the game quits. Input and screen are text, one
 // command a line on standard input:
-//   tap <target>      click a Button, flip a Toggle, press an IMGUI button or a dialog button, or touch a collider
-//                     through the camera; the target is a GameObject path (its end is enough: "HomeUI/button_gacha")
-//                     or a caption shown on the screen
+//   tap <target>      click a Button, flip a Toggle, press an IMGUI button, a dialog button or a button of the
+//                     niconico SDK's view ("stop", "close"), or touch a collider through the camera; the target is a
+//                     GameObject path (its end is enough: "HomeUI/button_gacha") or a caption shown on the screen
 //   tap x y           a touch at a screen point (pixels, 640 x 1136, y upwards): colliders under it through the
 //                     camera, and whatever reads the touch
 //   drag x1 y1 x2 y2  a touch that slides from one screen point to another
@@ -13,7 +13,8 @@
 //   pause | resume    the app is put aside or comes back
 //   wait <seconds>    run frames
 //   waitfor <target>  run frames until the target is on the screen (60 s at most), and half a second more
-//   show              print what is on the screen: active UI objects with their texts, buttons and toggles
+//   show              print what is on the screen: active UI objects with their texts, buttons and toggles, and the
+//                     open dialog or niconico view with its buttons
 //   quit
 // The game's Debug log goes to standard output. The data folder (PlayerPrefs, cache, server stand-in) is the first
 // argument, or forest-player in the temporary folder; a new folder starts a new player. With "veldanix" after it,

@@ -56,7 +56,7 @@ namespace Forest.Player
             return text != null ? text.text : null;
         }
 
-        /// <summary>Presses the named IMGUI button, dialog button, Button or Toggle, or touches the named collider;
+        /// <summary>Presses the named IMGUI button, dialog button, niconico view button, Button or Toggle, or touches the named collider;
         /// false when there is none or it cannot be pressed now.</summary>
         public static bool Tap(string target)
         {
@@ -69,6 +69,12 @@ namespace Forest.Player
             if (dialog != null && dialog.ButtonCaptions.Contains(target))
             {
                 dialog.Tap(target);
+                return true;
+            }
+            var nico = NativeAndroid.UnityWrapper.getSharedInstance();
+            if (nico.ViewButtons.Contains(target))
+            {
+                nico.TapView(target);
                 return true;
             }
             var shown = Shown().Where(t => t.GetComponent<Button>() != null || t.GetComponent<Toggle>() != null).ToList();
@@ -109,16 +115,17 @@ namespace Forest.Player
             return hit != null ? hit.GetComponent<UnityEngine.UI.Text>().text : null;
         }
 
-        /// <summary>The target is on the screen: an active object's path, a text, an IMGUI caption or a dialog.</summary>
+        /// <summary>The target is on the screen: an active object's path, a text, an IMGUI caption, a dialog or a niconico view button.</summary>
         public static bool Shows(string target)
         {
             var dialog = NativeAndroid.AlertDialog.Shown;
             return EngineHost.GUIShown.Any(c => c == target || c == "[" + target + "]")
                 || (dialog != null && (dialog.Title == target || dialog.ButtonCaptions.Contains(target)))
+                || NativeAndroid.UnityWrapper.getSharedInstance().ViewButtons.Contains(target)
                 || Shown().Any(t => Names(t, target) || (t.GetComponent<UnityEngine.UI.Text>() != null && t.GetComponent<UnityEngine.UI.Text>().text == target));
         }
 
-        /// <summary>Prints the active UI: texts, numbers, buttons, toggles and colliders with their paths, then IMGUI and the dialog.</summary>
+        /// <summary>Prints the active UI: texts, numbers, buttons, toggles and colliders with their paths, then IMGUI, the dialog and the niconico view.</summary>
         public static void Print()
         {
             foreach (var t in Shown())
@@ -140,6 +147,8 @@ namespace Forest.Player
             foreach (var caption in EngineHost.GUIShown) { Console.WriteLine("IMGUI " + caption); }
             var dialog = NativeAndroid.AlertDialog.Shown;
             if (dialog != null) { Console.WriteLine("dialog " + dialog.Title + " / " + dialog.Message + " [" + string.Join("] [", dialog.ButtonCaptions) + "]"); }
+            var nico = NativeAndroid.UnityWrapper.getSharedInstance().ViewButtons;
+            if (nico.Any()) { Console.WriteLine("niconico view [" + string.Join("] [", nico) + "]"); }
         }
     }
 }

@@ -1,8 +1,9 @@
 // Stand-in for the Java half of the niconico SDK (jp.nicovideo.android.sdk: VeldaNix, the Unity wrapper and its
 // camera and publish wrappers) that the VeldaNix plugin reaches through Unity's bridge. A plain stand-in of a
 // device: no login, no network, no camera. The wrappers keep their state; the publish view sets up a program at
-// once from the title, description and tags it was given; times come from the frame clock. Answers go to the
-// GameObject "VeldaNix" by SendMessage, at once, as UnitySendMessage does on the device.
+// once from the title, description and tags it was given; times come from the frame clock. The publish menu stays
+// open until the host presses one of its buttons ("stop", "close"); a program going on air, pausing and stopping is
+// logged. Answers go to the GameObject "VeldaNix" by SendMessage, at once, as UnitySendMessage does on the device.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
@@ -91,9 +92,10 @@ namespace NativeAndroid
             {
                 var given = doc.RootElement;
                 var now = System.DateTimeOffset.Now.ToUnixTimeMilliseconds();
+                var id = "lv" + (++programCount);
                 var program = new Dictionary<string, object>
                 {
-                    { "program_id", "lv" + (++programCount) },
+                    { "program_id", id },
                     { "title", given.GetProperty("title").GetString() },
                     { "program_description", given.GetProperty("description").GetString() },
                     { "thumbnail_url", "" },
@@ -110,7 +112,7 @@ namespace NativeAndroid
                 };
                 ShowView();
                 HideView();
-                publisher = new PublishWrapper();
+                publisher = new PublishWrapper(id, given.GetProperty("title").GetString());
                 Send("VeldaNixReadyForPublishing", JsonSerializer.Serialize(program));
             }
             return true;
@@ -124,10 +126,21 @@ namespace NativeAndroid
             return true;
         }
 
-        /// <summary>The user closes the SDK's view (the host's hand).</summary>
-        public void CloseView()
+        /// <summary>The buttons of the SDK's open view, none while it is closed ("stop" only while a program is on air).</summary>
+        public IEnumerable<string> ViewButtons
         {
-            if (viewVisible) { HideView(); }
+            get
+            {
+                if (!viewVisible) { return new string[0]; }
+                return publisher != null && publisher.isPublishing() ? new[] { "stop", "close" } : new[] { "close" };
+            }
+        }
+
+        /// <summary>The user presses a button of the open view (the host's hand): "stop" ends the program on air; the view closes.</summary>
+        public void TapView(string caption)
+        {
+            if (caption == "stop") { publisher.stopPublishing(); }
+            HideView();
         }
 
         void ShowView()
@@ -224,6 +237,9 @@ namespace NativeAndroid
         /// <summary>The length of a program.</summary>
         public const float ProgramSeconds = 1800f;
 
+        readonly string programId;
+        readonly string title;
+
         bool publishing;
         bool paused;
         float startTime;
@@ -233,6 +249,12 @@ namespace NativeAndroid
         float liveAudioVolume = 1f;
         bool commentVisible = true;
         CommentStageRect commentStage = new CommentStageRect();
+
+        public PublishWrapper(string programId, string title)
+        {
+            this.programId = programId;
+            this.title = title;
+        }
 
         /// <summary>The composition layout last set (enable, pattern, texture, animation, flipY), for the host's and tests' eyes.</summary>
         public object[] VideoCompositionLayout { get; private set; }
@@ -266,6 +288,7 @@ namespace NativeAndroid
             if (!publishing) { startTime = Time.unscaledTime; }
             publishing = true;
             paused = false;
+            Log("on air");
             UnityWrapper.Send("VeldaNixDidStartPublishing");
             return true;
         }
@@ -274,6 +297,7 @@ namespace NativeAndroid
         {
             publishing = false;
             paused = false;
+            Log("stopped");
             UnityWrapper.Send("VeldaNixDidFinishPublishing");
             return true;
         }
@@ -281,11 +305,14 @@ namespace NativeAndroid
         public bool pausePublishing()
         {
             paused = true;
+            Log("paused");
             UnityWrapper.Send("VeldaNixDidPausePublishing");
             return true;
         }
 
         public bool restartPublishing() { return startPublishing(); }
+
+        void Log(string state) { Debug.Log("niconico program " + programId + " \"" + title + "\": " + state); }
 
         public void postBroadcasterComment(string comment) { UnityWrapper.Send("VeldaNixPublisherDidPostBroadcasterComment", ""); }
 

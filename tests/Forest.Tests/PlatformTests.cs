@@ -13,29 +13,31 @@ namespace Forest.Tests
         static void Callback(string name, string json) { GameObject.Find("VeldaNix").SendMessage(name, json); }
 
         [Fact]
-        public void PublishGoesOnAirWithTheManagersProgramAndASecondPublishOpensTheMenu()
+        public void PublishFromHomeGoesOnAirWithTheManagersProgramAndTheMenuOfASecondPublishStopsIt()
         {
-            TestHost.Run(Publish);
-        }
-
-        IEnumerable<IAction> Publish(Scene scene)
-        {
-            var manager = VeldaNixManager.instance;
-            var sdk = VeldaNix.SharedInstance;
-            Assert.True(sdk.IsEnabled);
-            yield return new CoroutineProcessor(manager.Publish());
-            Assert.True(manager.IsPublishing);
-            Assert.True(sdk.Publisher.IsPublishing);
-            Assert.Equal(manager.ProgramTitle, sdk.Publisher.PublishProgram.Title);
-            Assert.Equal(manager.ProgramTags, sdk.Publisher.PublishProgram.Tags);
-            Assert.Equal(new Rect(0, Screen.height / 2f, Screen.width, (int)(Screen.height * 0.4f)), sdk.Publisher.CommentStageRect);
-            Assert.False(sdk.IsViewVisible);
-            var menu = new CoroutineProcessor(manager.Publish());
-            yield return null;
-            Assert.True(sdk.IsViewVisible);
-            Assert.False(menu.IsFinished);
-            UnityWrapper.getSharedInstance().CloseView();
-            yield return menu;
+            using (var game = new TestHost.PlayedGame())
+            {
+                StartTests.FirstRun(game);
+                var manager = VeldaNixManager.instance;
+                var sdk = VeldaNix.SharedInstance;
+                game.Tap("nico_button");
+                game.Until(() => manager.IsPublishing, 5f, "the broadcast");
+                Assert.True(sdk.Publisher.IsPublishing);
+                Assert.Equal(manager.ProgramTitle, sdk.Publisher.PublishProgram.Title);
+                Assert.Equal(manager.ProgramTags, sdk.Publisher.PublishProgram.Tags);
+                Assert.Equal(new Rect(0, Screen.height / 2f, Screen.width, (int)(Screen.height * 0.4f)), sdk.Publisher.CommentStageRect);
+                Assert.False(sdk.IsViewVisible);
+                game.Tap("nico_button");
+                game.WaitFor("stop");
+                game.Wait(1f);
+                Assert.True(sdk.IsViewVisible);
+                game.Tap("stop");
+                game.Until(() => !manager.IsPublishing && !sdk.IsViewVisible, 5f, "the stop");
+                game.Tap("HomeUI/button_stage_select");
+                game.Tap("スキップ");
+                game.Tap("次へ");
+                game.WaitFor("chapterList/list/listButton");
+            }
         }
 
         [Fact]

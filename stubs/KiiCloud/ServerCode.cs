@@ -190,22 +190,25 @@ namespace KiiCorp.Cloud.Storage
                 case "Create":
                     user.timestamp = user.apLastUpdateTime = Now;
                     user.apAtLastUpdate = MaxAp(user);
-                    Login(user);
+                    user.loginBonus += Login(user);
                     foreach (var starter in Sheet("unit").Where(u => u.GetProperty("class").GetString() == "princess" || Rarity(u) == 1)) { Join(user, starter.GetProperty("symbol").GetString()); }
                     user.sessionID = Guid.NewGuid().ToString("N");
                     return values.Put("sessionID", user.sessionID);
                 case "Login":
-                    Login(user);
+                    // The title shows what the login gave: the day's bonus is credited at once, nothing is posted.
+                    var gained = Login(user);
+                    user.giftJems += gained;
                     user.sessionID = Guid.NewGuid().ToString("N");
-                    return values.Put("loginBonus", user.loginBonus).Put("sessionID", user.sessionID);
+                    return values.Put("loginBonus", gained).Put("sessionID", user.sessionID);
                 case "Refresh":
                     return null;
                 case "GetItem":
-                    if (user.loginBonus == 0) { throw new Failure(Result.PostIsEmpty, "nothing posted"); }
-                    values.Put("loginBonus", user.loginBonus);
-                    user.giftJems += user.loginBonus;
+                    // A day that changed while the app was running gives its bonus here, with what is posted.
+                    var received = Login(user) + user.loginBonus;
+                    if (received == 0) { throw new Failure(Result.PostIsEmpty, "nothing posted"); }
+                    user.giftJems += received;
                     user.loginBonus = 0;
-                    return values;
+                    return values.Put("loginBonus", received);
                 case "Gacha":
                     return values.Put("units", Gacha(user, p.GetString("g")));
                 case "BeginQuest":
@@ -239,18 +242,20 @@ namespace KiiCorp.Cloud.Storage
             }
         }
 
-        /// <summary>Daily login: the series goes on from yesterday, else starts again; a new day posts its bonus.</summary>
-        static void Login(UserRecord user)
+        /// <summary>Daily login: the series goes on from yesterday, else starts again; the bonus of a new day, 0 on the same day.</summary>
+        static int Login(UserRecord user)
         {
             var today = DateTime.Now.Date;
             var last = LocalDate(user.lastLoginTime);
+            var bonus = 0;
             if (today != last)
             {
                 if ((today - last).Days != 1) { user.loginSeriesBeginTime = Now; }
                 var day = (today - LocalDate(user.loginSeriesBeginTime)).Days;
-                user.loginBonus += LoginBonusTable[Math.Min(day, LoginBonusTable.Length - 1)];
+                bonus = LoginBonusTable[Math.Min(day, LoginBonusTable.Length - 1)];
             }
             user.lastLoginTime = Now;
+            return bonus;
         }
 
         static JsonArray Gacha(UserRecord user, string symbol)

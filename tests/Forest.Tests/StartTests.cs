@@ -22,7 +22,7 @@ namespace Forest.Tests
         }
 
         [Fact]
-        public void AFirstRunMakesTheAccountAndALaterRunLogsInWithItWithoutAnotherBonusThatDay()
+        public void AFirstRunMakesTheAccountAndALaterRunLogsInWithItWithoutAnotherBonusThatDayAndWithOneTheNextDay()
         {
             string dataPath, token;
             using (var game = new TestHost.PlayedGame())
@@ -42,6 +42,20 @@ namespace Forest.Tests
                 Assert.False(Shows("LoginBonus/window/button_ok"));
                 Assert.Equal(token, PlayerPrefs.GetString("accessToken"));
                 Assert.Equal(1, UserDataManager.Instance.BasicInfo.NumberOfMagicJems);
+                const long day = 86400000;
+                game.EditUser(user => { user.lastLoginTime -= day; user.loginSeriesBeginTime -= day; });
+            }
+            using (var game = new TestHost.PlayedGame(dataPath))
+            {
+                game.WaitFor("TOUCH TO START");
+                game.Tap("TitleUI");
+                game.WaitFor("LoginBonus/window/button_ok");
+                Assert.True(Shows("1"));
+                game.Tap("LoginBonus/window/button_ok");
+                game.WaitFor("HomeUI/button_stage_select");
+                game.Wait(2f);
+                Assert.False(Shows("LoginBonus/window/button_ok"));
+                Assert.Equal(2, UserDataManager.Instance.BasicInfo.NumberOfMagicJems);
             }
         }
     

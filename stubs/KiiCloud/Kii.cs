@@ -55,7 +55,6 @@ namespace KiiCorp.Cloud.Storage
 
         internal KiiServerCodeEntry(string name) { m_name = name; }
 
-
         /// <summary>Runs the server code as the logged-in user.</summary>
         public void Execute(KiiServerCodeEntryArgument args, KiiServerCodeEntryCallback callback)
         {

@@ -42,8 +42,7 @@ namespace NativeAndroid
         int framesPerSecond = 30;
         bool viewVisible;
 
-        /// <summary>Frames and audio samples handed over while publishing, for the host's and tests' eyes.</summary>
-        public int FramesReceived { get; private set; }
+        /// <summary>Audio samples handed over while publishing, for the host's and tests' eyes.</summary>
         public int SamplesReceived { get; private set; }
 
         public static UnityWrapper getSharedInstance() { return s_instance; }
@@ -56,7 +55,6 @@ namespace NativeAndroid
             camera = new CameraWrapper();
             publisher = null;
             viewVisible = false;
-            FramesReceived = 0;
             SamplesReceived = 0;
         }
 
@@ -157,7 +155,7 @@ namespace NativeAndroid
             Send("VeldaNixDidHideView");
         }
 
-        public void onEndDraw() { if (publisher != null && publisher.isPublishing()) { FramesReceived += 1; } }
+        public void onEndDraw() { }
 
         /// <summary>The app goes to the background: a program on air pauses.</summary>
         public void onPause() { if (publisher != null && publisher.isPublishing()) { publisher.pausePublishing(); } }

@@ -50,7 +50,6 @@ namespace UnityEngine
 
         public string tag { get { return m_tag; } set { m_tag = value; } }
 
-
         public bool activeSelf { get { return m_activeSelf; } }
 
         public bool activeInHierarchy

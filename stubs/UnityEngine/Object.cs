@@ -126,7 +126,6 @@ namespace UnityEngine
 
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 
-
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
 
         public Component GetComponent(Type type) { return gameObject.GetComponent(type); }

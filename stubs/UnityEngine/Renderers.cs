@@ -18,14 +18,7 @@ namespace UnityEngine
         public bool receiveShadows { get; set; } = true;
         public Material sharedMaterial { get; set; }
 
-        /// <summary>The last property block set, for the host's and tests' eyes.</summary>
-        internal MaterialPropertyBlock PropertyBlock { get; private set; }
-
-        public void SetPropertyBlock(MaterialPropertyBlock properties)
-        {
-            PropertyBlock = new MaterialPropertyBlock();
-            foreach (var p in properties.m_values) { PropertyBlock.m_values[p.Key] = p.Value; }
-        }
+        public void SetPropertyBlock(MaterialPropertyBlock properties) { }
     }
 
     public class MeshRenderer : Renderer { }

@@ -168,7 +168,6 @@ namespace UnityEngine
 
         public static Quaternion Euler(Vector3 e) { return Euler(e.x, e.y, e.z); }
 
-
         public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
 
         public static Quaternion LookRotation(Vector3 forward, Vector3 up)

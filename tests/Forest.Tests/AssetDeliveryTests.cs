@@ -53,8 +53,6 @@ namespace Forest.Tests
             File.WriteAllText(full, text);
         }
 
-
-
         static T Run<T>(IAction<T> action)
         {
             for (int i = 0; i < 1000 && !action.IsFinished; ++i) {

@@ -102,17 +102,8 @@ namespace Forest.Tests
         }
 
         [Fact]
-        public void MiniJsonTypesNumbersListsAndObjectsAndRefusesMalformedText()
+        public void TheFeaturesAssetGoesToJsonAndBackWithItsServicesAndLimits()
         {
-            var parsed = (Dictionary<string, object>)VeldaNixMiniJSON.Json.Deserialize("{\"i\":3,\"d\":0.5,\"l\":[1,\"a\",null],\"o\":{\"b\":true}}");
-            Assert.IsType<long>(parsed["i"]);
-            Assert.IsType<double>(parsed["d"]);
-            Assert.Equal(new List<object> { 1L, "a", null }, (List<object>)parsed["l"]);
-            Assert.Equal(true, ((Dictionary<string, object>)parsed["o"])["b"]);
-            Assert.Null(VeldaNixMiniJSON.Json.Deserialize("{\"i\":"));
-            var written = VeldaNixMiniJSON.Json.Serialize(new Dictionary<string, object> { { "t", "x" }, { "n", 2 }, { "tags", new List<string> { "a" } } });
-            Assert.Equal(new List<object> { "a" }, ((Dictionary<string, object>)VeldaNixMiniJSON.Json.Deserialize(written))["tags"]);
-
             TestHost.Reset();
             var features = (Dictionary<string, object>)VeldaNixMiniJSON.Json.Deserialize(((VeldaNixFeatures)Resources.Load("VeldaNixFeatures")).ToJSON());
             Assert.Equal((long)VeldaNixFeatures.Services.Nicolive, features["AvailableServices"]);

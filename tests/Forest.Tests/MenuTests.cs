@@ -85,7 +85,7 @@ namespace Forest.Tests
         static string[] SavedParty(int id) { return UserDataManager.Instance.Parties[id].Members.ToArray(); }
 
         [Fact]
-        public void OrganiseSwapsMembersByTouchChangesPartyRefusesOneWithoutThePrincessAndStartsBoosted()
+        public void OrganiseSwapsMembersByTouchChangesPartyRefusesOneWithoutThePrincessAndStartsBoostedWhereAMemberSlides()
         {
             using (var game = Veteran())
             {
@@ -128,6 +128,9 @@ namespace Forest.Tests
                 Assert.True(user.questExpBoost);
                 var scene = Priratix.Application.Instance.RootScene.TraverseSceneTree().OfType<GameScene>().Single();
                 Assert.Equal(user.questCapture == null, scene.CaptureIndex < 0);
+                game.Tap("TipsWindow/window/button_ok");
+                game.WaitFor("GameHUD/bomb/button_bomb");
+                QuestTests.SlideIntoTheCentre(game);
             }
         }
     

@@ -26,11 +26,7 @@ namespace Forest.Tests
 
                 // the pause menu's way back, then a slide into the empty centre
                 game.Tap("pauseMenu/window/button_back");
-                var centre = new Location(0, 0);
-                Assert.DoesNotContain(manager.Party.Members, m => m.Location == centre);
-                var screen = GlobalView.Instance.MainCamera.WorldToScreenPoint(Vector3.zero);
-                EngineHost.Touch(new Vector2(screen.x, screen.y + 200f), new Vector2(screen.x, screen.y));
-                game.Until(() => manager.Party.Members.Any(m => m.Location == centre), 5f, "a member in the centre");
+                SlideIntoTheCentre(game);
 
                 game.Tap("GameHUD/bomb/button_bomb");
                 Assert.Equal(2, manager.BombCount);
@@ -47,6 +43,18 @@ namespace Forest.Tests
             }
         }
     
+        /// <summary>A touch from above the empty centre into it slides the member there into the centre.</summary>
+        internal static void SlideIntoTheCentre(TestHost.PlayedGame game)
+        {
+            var manager = GameManager.Instance;
+            var centre = new Location(0, 0);
+            game.Until(() => manager.InputEnable, 10f, "the battle's input");
+            Assert.DoesNotContain(manager.Party.Members, m => m.Location == centre);
+            var screen = GlobalView.Instance.MainCamera.WorldToScreenPoint(Vector3.zero);
+            EngineHost.Touch(new Vector2(screen.x, screen.y + 200f), new Vector2(screen.x, screen.y));
+            game.Until(() => manager.Party.Members.Any(m => m.Location == centre), 5f, "a member in the centre");
+        }
+
         [Fact]
         public void ADefeatOffersToContinueWhichRevivesThePartyForJemsAndGivingUpEndsTheQuest()
         {

@@ -140,6 +140,7 @@ namespace Forest
             this.Party = party;
             this.captureIndex = capture;
             this.GameBoard = new GameBoard();
+            this.GameBoard.Refresh();
             this.BombCount = MaxBombCount;
             this.enemies.Clear();
             this.traps.Clear();

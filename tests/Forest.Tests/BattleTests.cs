@@ -25,6 +25,7 @@ namespace Forest.Tests
             }
 
             public readonly List<int> Damages = new List<int>();
+            public readonly List<int> Heals = new List<int>();
             public int Attacks;
 
             public Transform Transform { get { return unit.transform; } }
@@ -34,7 +35,7 @@ namespace Forest.Tests
             public void BuildTrap() { }
             public void ExtraAttack(AttackProperty attackProp) { }
             public void Damage(Unit attacker, AttackProperty attackProp, int damage, int prevHp) { Damages.Add(damage); }
-            public void Heal(Unit healer, AttackProperty attackProp, int point, int prevHp) { }
+            public void Heal(Unit healer, AttackProperty attackProp, int point, int prevHp) { Heals.Add(point); }
             public void OnAddCondition(ConditionKind kind) { }
             public void OnRemoveCondition(ConditionMask mask) { }
             public void StopConditionEffects() { }
@@ -111,7 +112,9 @@ namespace Forest.Tests
             Assert.Equal(new[] { new Location(-1, 0) }, RangeFilter.GetTargetLocations(centre, Direction.Left, u => true, CellRange.Front));
             var frontAndSides = RangeFilter.GetTargetLocations(centre, Direction.Up, u => true, CellRange.X3_FnS).ToList();
             Assert.Equal(9, frontAndSides.Distinct().Count());
-            Assert.Equal(12, RangeFilter.GetTargetLocations(centre, Direction.Up, u => true, CellRange.X3_Around).Distinct().Count());
+            var around = RangeFilter.GetTargetLocations(centre, Direction.Up, u => true, CellRange.X3_Around).ToList();
+            Assert.Equal(12, around.Distinct().Count());
+            Assert.All(frontAndSides.Concat(around), c => Assert.Equal(2, System.Math.Max(System.Math.Abs(c.X), System.Math.Abs(c.Y))));
 
             var weak = NewEnemy(0, "slime", new Location(-2, 0), Direction.Right);
             var strong = NewEnemy(1, "orc", new Location(0, -2), Direction.Down);
@@ -201,6 +204,9 @@ namespace Forest.Tests
             var hp = archer.Hp;
             yield return new Timer(1.05f);
             Assert.Equal(hp - 5, archer.Hp);
+            var archerView = new RecordingView(archer);
+            archer.Heal(null, null, 5);
+            Assert.Equal(new[] { 5 }, archerView.Heals);
 
             var arrow = PropertyManager.Instance.AttackPropertySheet.Records["arrow"];
             first.Damage(archer, arrow, 9999);

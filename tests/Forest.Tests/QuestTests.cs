@@ -19,6 +19,9 @@ namespace Forest.Tests
                 StartTests.FirstRun(game);
                 StartTests.ToFirstBattle(game);
                 game.Tap("GameHUD/button_pause");
+                game.Wait(0.5f);
+                Assert.False(Tap("GameHUD/button_play"));
+                Assert.Equal(0f, Time.timeScale);
                 var manager = GameManager.Instance;
                 Assert.Equal(new[] { "slime", "goblin" }, manager.Enemies.Select(e => e.Property.symbol));
                 Assert.Equal(new Location(8, 0), manager.Enemies.First().Location);
@@ -82,6 +85,32 @@ namespace Forest.Tests
             }
         }
     
+        [Fact]
+        public void AnEnemyIconsKillAnimationEndsWhenItsParticlesDo()
+        {
+            TestHost.Run(KillAnimations);
+        }
+
+        System.Collections.Generic.IEnumerable<IAction> KillAnimations(Scene scene)
+        {
+            yield return scene.LoadAssetBundle("ui/game");
+            var load = scene.LoadAsset<GameObject>("ui/game", "GameHUD");
+            yield return load;
+            var hud = scene.InstantiateGameObject(load.Result, null);
+            hud.GetComponent<GameHUD>().enabled = false;
+            var icons = new EnemyCounterIconInterface[] { hud.GetComponentInChildren<EnemyCounterIcon>(), hud.GetComponentInChildren<BossCounterIcon>() };
+            foreach (var icon in icons)
+            {
+                icon.Setup(true, true);
+                icon.PlayKillAnimation();
+            }
+            // the icon fades in 0.3 s, its particles play for 1 s
+            yield return new Timer(0.5f);
+            Assert.All(icons, icon => Assert.True(icon.IsActive));
+            yield return new Timer(0.7f);
+            Assert.All(icons, icon => Assert.False(icon.IsActive));
+        }
+
         [Fact]
         public void TheAwakeningShowAndTheUnitGainShowRunToTheirEnd()
         {

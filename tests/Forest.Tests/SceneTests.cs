@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Priratix;
 using UnityEngine;
 using Xunit;
@@ -38,6 +39,17 @@ namespace Forest.Tests
             }
         }
 
+        class FailingScene : Scene
+        {
+            public override string Name { get { return "Failing"; } }
+
+            protected override IEnumerable<IAction> Main()
+            {
+                yield return null;
+                throw new System.InvalidOperationException("boom");
+            }
+        }
+
         class TestApplication : MonoBehaviour, IApplication
         {
             public Scene CreateRootScene() { return new ParentScene(); }
@@ -55,6 +67,16 @@ namespace Forest.Tests
             Assert.True(EngineHost.RunUntil(() => EngineHost.QuitRequested, 10));
             Assert.Equal("parent resumes, child object alive: False", log[3]);
             Assert.True(parentObject == null);
+        }
+
+        [Fact]
+        public void AnExceptionInASceneSurfacesAsASceneException()
+        {
+            TestHost.StartApplication<TestApplication>();
+            new FailingScene();
+            var ex = Assert.Throws<TaskException>(() => { for (int i = 0; i < 3; ++i) { TaskManager.Default.Update(); } });
+            var failure = Assert.IsType<SceneException>(ex.SubExceptions.Single(e => e.Exception is SceneException).Exception);
+            Assert.Equal("boom", failure.InnerException.Message);
         }
     }
 }

@@ -74,6 +74,7 @@ namespace Forest.Tests
             protected override IEnumerable<IAction> Main()
             {
                 SoundManager.Instance.AppendSEAudio(this, "hit", AudioClip.Create("hit", 44100, 1, 44100, false), new List<float> { 1f }, "SE");
+                SoundManager.Instance.AppendBGMAudio(this, "home", null, AudioClip.Create("home_loop", 44100, 1, 44100, false), 0.8f);
                 yield return null;
             }
         }
@@ -143,6 +144,11 @@ namespace Forest.Tests
             var begin = Time.time;
             yield return sound.StopBGM(0.5f);
             Assert.InRange(Time.time - begin, 0.49f, 0.6f);
+            Assert.Equal(home, sound.CurrentBGM.currentClip);
+
+            // another scene loads the same music while this one keeps it
+            yield return new ClipOwner();
+            sound.PlayBGM("home");
             Assert.Equal(home, sound.CurrentBGM.currentClip);
 
             sound.MasterVolume = 0.5f;

@@ -299,7 +299,7 @@ namespace Forest {
       if (!resurrectable && IsDead) return;
       Hp += value;
       OnHealed(healer, value);
-      if (Healed != null) {
+      if (value > 0) {
         view.Heal(healer, attackProp, value, orgHp);
         if (Healed != null) Healed(this, healer, value, orgHp);
       }

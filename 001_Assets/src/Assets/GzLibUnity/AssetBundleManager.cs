@@ -571,7 +571,7 @@ namespace Priratix
 				foreach (var v in s_variants)
 				{
 					var tmp = nameDot + v.ToLower();
-					if (ab.Equals(tmp))
+					if (ab.Name.Equals(tmp))
 					{
 						return ab.Name;
 					}

@@ -249,7 +249,7 @@ namespace Forest
         /// <param name="damageRate">割合<param>
         public void ExtraFinalAttack(float damageRate)
         {
-            this.MultiAttack(-1, 1f, true, true);
+            this.MultiAttack(-1, damageRate, true, true);
         }
         
         /// <summary>

@@ -57,7 +57,7 @@ namespace Forest {
 		}
 
 		// 入力可能かどうか
-		bool isPause = this.pauseMenu != null && this.pauseMenu.IsFinished;
+		bool isPause = this.pauseMenu != null && !this.pauseMenu.IsFinished;
 		bool isNotRunning = !GameManager.Instance.IsRunning;
 		bool isExtraing = GameView.Instance.ExtraAttackIsRunning;
 		bool inputEnable = GameManager.Instance.InputEnable;

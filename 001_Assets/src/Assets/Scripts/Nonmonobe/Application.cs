@@ -179,6 +179,10 @@ namespace Priratix
             {
                 WritexExceptionLog(ex.InnerException);
             }
+            else
+            {
+                Debug.LogException(ex);
+            }
         }
 
         /// <summary>

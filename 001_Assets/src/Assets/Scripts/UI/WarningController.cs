@@ -129,13 +129,14 @@ namespace Forest
 			if (enemy.Property.size == 0) {
 				if (enemy.Property.boss) {
 					var anim = animators[(int)dir, 3];
+					var shown = anim.gameObject.activeSelf;
 
 					// 警告表示&アニメ再生開始
 					anim.gameObject.SetActive(true);
 					anim.SetTrigger("Play");
 
-					// 警告SE開始
-					PlayWarningSE();
+					// 警告SE開始 (表示中の警告は一度で終わるので数えない)
+					if (!shown) PlayWarningSE();
 				}
 				else {
 					// 敵の座標から表示する警告プレートを決める
@@ -152,13 +153,14 @@ namespace Forest
 			} else {
 				// 敵「大」のとき、Bossの表示を出す
 				var anim = animators[(int)dir, 3];
+				var shown = anim.gameObject.activeSelf;
 
 				// 警告表示&アニメ再生開始
 				anim.gameObject.SetActive(true);
 				anim.SetTrigger("Play");
 
-				// 警告SE開始
-				PlayWarningSE();
+				// 警告SE開始 (表示中の警告は一度で終わるので数えない)
+				if (!shown) PlayWarningSE();
 			}
 		}
 

@@ -403,12 +403,12 @@ namespace Forest
 			yield return Location.AddDirection(front2, direction.RotateCCW());
 			yield return front2;
 			yield return Location.AddDirection(front2, direction.RotateCW());
-			yield return Location.AddDirection(right2, direction.RotateCCW());
+			yield return Location.AddDirection(right2, direction);
 			yield return right2;
-			yield return Location.AddDirection(right2, direction.RotateCW());
-			yield return Location.AddDirection(left2, direction.RotateCCW());
+			yield return Location.AddDirection(right2, direction.Reverse());
+			yield return Location.AddDirection(left2, direction);
 			yield return left2;
-			yield return Location.AddDirection(left2, direction.RotateCW());
+			yield return Location.AddDirection(left2, direction.Reverse());
 		}
 
 		/// <summary>
@@ -431,12 +431,12 @@ namespace Forest
 			yield return Location.AddDirection(front2, direction.RotateCCW());
 			yield return front2;
 			yield return Location.AddDirection(front2, direction.RotateCW());
-			yield return Location.AddDirection(right2, direction.RotateCCW());
+			yield return Location.AddDirection(right2, direction);
 			yield return right2;
-			yield return Location.AddDirection(right2, direction.RotateCW());
-			yield return Location.AddDirection(left2, direction.RotateCCW());
+			yield return Location.AddDirection(right2, direction.Reverse());
+			yield return Location.AddDirection(left2, direction);
 			yield return left2;
-			yield return Location.AddDirection(left2, direction.RotateCW());
+			yield return Location.AddDirection(left2, direction.Reverse());
 			yield return Location.AddDirection(back2, direction.RotateCCW());
 			yield return back2;
 			yield return Location.AddDirection(back2, direction.RotateCW());

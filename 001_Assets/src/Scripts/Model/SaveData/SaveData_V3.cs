@@ -54,6 +54,7 @@ namespace Forest
 
         public UserBasicInfo_V3(UserBasicInfo_V2 oldData)
         {
+            this.giftJems = oldData.numOfMagicJems;
             this.apAtLastUpdate = oldData.apAtLastUpdate;
             this.apLastUpdateTime = oldData.apLastUpdateTime;
             this.currentPartyID = oldData.currentPartyID;

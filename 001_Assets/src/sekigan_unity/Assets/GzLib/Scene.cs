@@ -282,6 +282,7 @@ namespace Priratix
                 mainCoroutine.Update();
             } catch (Exception e) {
                 exception = e;
+                throw new SceneException(this, e);
             } finally {
                 stack.Pop();
             }

@@ -91,7 +91,7 @@ namespace Forest {
 										SetAlpha(t);
 								});
 
-						yield return new Until(() => IsParticlePlaying);
+						yield return new Until(() => !IsParticlePlaying);
 						IsActive = false;
 				}
 

@@ -99,7 +99,7 @@ namespace Forest {
 										if (icon.IsActive) { actions.Add(icon.PlayKillAnimation()); }
 								}
 
-								yield return new Until(() => actions.Count(a => a.IsFinished) == 0);
+								yield return new Until(() => actions.Count(a => !a.IsFinished) == 0);
 
 								mobUpdateRequest = false;
 						}
@@ -138,7 +138,7 @@ namespace Forest {
 										if (icon.IsActive) { actions.Add(icon.PlayKillAnimation()); }
 								}
 
-								yield return new Until(() => actions.Count(a => a.IsFinished) == 0);
+								yield return new Until(() => actions.Count(a => !a.IsFinished) == 0);
 
 								bossUpdateRequest = false;
 						}

@@ -63,6 +63,7 @@ namespace Forest
 		public void SetDigitView(IEnumerable<GameObject> objects)
 		{
 			m_view = new List<GameObject>(objects);
+			m_spriteTable = null;
 			UpdateView();
 		}
 

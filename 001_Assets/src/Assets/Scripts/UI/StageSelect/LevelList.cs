@@ -93,9 +93,14 @@ namespace Forest
 			for (int i = 0; i < levelNum; ++i)
 			{
 				var stage = property.levels[i];
+				buttons[i].gameObject.SetActive(true);
 				callbacks[i].Parameter = stage;
 				var text = buttons[i].transform.FindChild("Text_TITLE").GetComponent<Text>();
 				text.text = PropertyManager.Instance.QuestPropertySheet.Records[stage].name;
+			}
+			for (int i = levelNum; i < buttons.Count; ++i)
+			{
+				buttons[i].gameObject.SetActive(false);
 			}
 
 			currentChapter = chapterNumber;

@@ -85,7 +85,7 @@ namespace Forest
 				callback:t => this.SetAlpha (t)
 			);
 
-			yield return new Until (()=> IsParticlePlaying);
+			yield return new Until (()=> !IsParticlePlaying);
 
 			IsActive = false;
 		}

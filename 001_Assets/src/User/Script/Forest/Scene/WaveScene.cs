@@ -505,6 +505,7 @@ public class WaveScene : SceneBase {
 
         // クリアエフェクト
         var finishEffectPrefabLoad = LoadAsset<GameObject>("effects/effect", "Finish");
+        yield return finishEffectPrefabLoad;
 		var effect = InstantiateGameObject(finishEffectPrefabLoad.Result, GlobalView.Instance.MainCamera.gameObject);
 		effect.SetActive(true);
 

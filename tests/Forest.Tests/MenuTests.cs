@@ -106,6 +106,8 @@ namespace Forest.Tests
                 game.Tap("characterSelect/button_ok");
                 game.Until(() => SavedParty(0)[1] == "lancer", 10f, "the swap");
                 Assert.Equal("swordman", SavedParty(0)[2]);
+                game.WaitFor("PartyOrganizeMenu/button_next");
+                Assert.Equal(75f, GlobalView.Instance.MainCamera.orthographicSize);
 
                 game.Tap("PartyOrganizeMenu/button_next");
                 game.Tap("PartyOrganizeMenu/button_next");

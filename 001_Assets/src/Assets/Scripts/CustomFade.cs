@@ -211,7 +211,7 @@ namespace Priratix
 
             // To Avoid raycast target issue.
             // http://stackoverflow.com/questions/24455651/raycasttarget-causing-ui-image-to-become-unclickable
-            gameObject.SetActive(m_image.color.a != 0);
+            gameObject.SetActive(m_image.material.color.a != 0);
         }
 
         void Awake()

@@ -79,8 +79,8 @@ namespace Forest
 		Color[] backgroundColors = new Color[]{ Color.red, Color.blue, Color.green, Color.yellow };
 		int colorOffset = 0;
 
-		float smallCameraSize = Math.Min(Screen.width, Screen.height) * 0.14f;
-		float bigCameraSize = Math.Min(Screen.width, Screen.height) * 0.9f;
+		float smallCameraSize;
+		float bigCameraSize;
 
 		float updateTime = 0.0f;
 		float updateOnLiveTime = 0.0f;
@@ -102,6 +102,8 @@ namespace Forest
 
 		void Start()
 		{
+			smallCameraSize = Math.Min(Screen.width, Screen.height) * 0.14f;
+			bigCameraSize = Math.Min(Screen.width, Screen.height) * 0.9f;
 			currentMenu = Menu.Main;
 			currentFeatures = (VeldaNixFeatures)(object)Resources.Load("VeldaNixFeatures");
 			backgroundTexture = Resources.Load("nico_back") as Texture2D;
@@ -137,9 +139,14 @@ namespace Forest
 			VeldaNix.SharedInstance.FinishedAuthentication += OnFinishedAuthentication;
 		}
 
-		void Destory()
+		void OnDestroy()
 		{
 			VeldaNix.SharedInstance.FailedError -= OnFailedError;
+
+			VeldaNix.SharedInstance.WillOpenView -= OnWillOpenView;
+			VeldaNix.SharedInstance.OpenedView -= OnOpenedView;
+			VeldaNix.SharedInstance.WillCloseView -= OnWillCloseView;
+			VeldaNix.SharedInstance.ClosedView -= OnClosedView;
 
 			VeldaNix.SharedInstance.StartedRecording -= OnStartedRecording;
 			VeldaNix.SharedInstance.StoppedRecording -= OnStoppedRecording;

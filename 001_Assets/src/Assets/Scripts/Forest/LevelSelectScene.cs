@@ -357,6 +357,7 @@ namespace Forest
 									Cancel();
 									break;
 								}
+								isStageSelected = false;
 							}
 							else
 							{

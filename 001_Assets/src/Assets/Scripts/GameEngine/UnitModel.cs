@@ -353,6 +353,7 @@ namespace Forest
 
             if (this.unit != null)
             {
+                if (this.unit is Enemy) { ((Enemy)this.unit).Activated -= OnEnemyActivated; }
                 this.unit.SetView(null);
                 oldSymbol = this.prop.symbol;
                 this.unit = null;

@@ -516,8 +516,8 @@ namespace Priratix
             {
                 // 早送りした分と、AudioClip の差分を遅延時間に反映する必要はない.
                 // マルチプル再生に対応すると、どの要素を早送りするか分からないので、clip を決め打ちにしている.
-                audioSource.clip = handle.clip;
-                audioSource.PlayDelayed(delay);
+                node.handle.AudioSorce.clip = handle.clip;
+                node.handle.AudioSorce.PlayDelayed(delay);
                 handle.loop = loop;
                 return handle;
             }
@@ -533,13 +533,14 @@ namespace Priratix
                 return;
             }
 
-            node.handle.volume = (0.0f < fadein) ? 0.0f : node.volumeInfo.CurrentVolume;
+            var volume = (node.volumeInfo != null) ? node.volumeInfo.CurrentVolume : 1.0f;
+            node.handle.volume = (0.0f < fadein) ? 0.0f : volume;
             node.handle.loop = isLoop;
             node.handle.AudioSorce.Play();
 
             if (0 < fadein)
             {
-                node.task = new SoundFadeIn(node.handle, fadein, node.volumeInfo.CurrentVolume);
+                node.task = new SoundFadeIn(node.handle, fadein, volume);
             }
         }
 
@@ -740,7 +741,7 @@ namespace Priratix
                 return null;
             }
 
-            var node = playingList.SingleOrDefault(item => (item.handle.clip == clip));
+            var node = playingList.FirstOrDefault(item => (item.handle.clip == clip));
             return node;
         }
 

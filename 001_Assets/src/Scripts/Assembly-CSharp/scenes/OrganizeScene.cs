@@ -556,7 +556,7 @@ namespace Forest
             var move = new Interpolation<Vector3>(begin, end, 0.8f, InterpolationAlgorithms.Vector3Decel,
                 (t) => camera.transform.position = t);
 
-            var beginSize = prevCameraSize;
+            var beginSize = camera.orthographicSize;
             var endSize = 58;
             var zoomIn = new Interpolation<float>(beginSize, endSize, 0.8f, InterpolationAlgorithms.FloatDecel,
                 (t) => camera.orthographicSize = t);
@@ -582,7 +582,7 @@ namespace Forest
                 (t) => camera.transform.localPosition = t);
 
             var beginSize = camera.orthographicSize;
-            var endSize = prevCameraSize;
+            var endSize = 75;
             var zoomOut = new Interpolation<float>(beginSize, endSize, 0.8f, InterpolationAlgorithms.FloatDecel,
                 (t) => camera.orthographicSize = t);
 

@@ -26,7 +26,9 @@ namespace Priratix
         /// </summary>
         public void Stop() {
             foreach (var particle in ParticleSystem) {
-                particle.Stop();
+                if (particle != null) {
+                    particle.Stop();
+                }
             }
             if (GameObject != null) {
                 Object.Destroy(GameObject);

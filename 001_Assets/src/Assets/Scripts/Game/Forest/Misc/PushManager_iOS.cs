@@ -119,6 +119,7 @@ public class PushManager : MonoBehaviour
         this.message += "#####Scope=" + message.ObjectScope + "\n";
         this.message += "#####msg=" + message.GetString("msg") + "\n";
         // UserValue
+        if (message.PushMessageType != ReceivedMessage.MessageType.PUSH_TO_APP) { return; }
         PushToAppMessage appMessage = (PushToAppMessage)message;
         KiiObject obj = appMessage.KiiObject;
         obj.Refresh(delegate (KiiObject newObj, System.Exception e)

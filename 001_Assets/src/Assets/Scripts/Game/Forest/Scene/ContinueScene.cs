@@ -128,6 +128,10 @@ namespace Forest
                                     break;
                                 }
                             }
+                            if (this.result == ContinueResult.AppRestart)
+                            {
+                                break;
+                            }
                             continueWindow.gameObject.SetActive(true);
                         }
                     }

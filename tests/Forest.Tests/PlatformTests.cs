@@ -85,6 +85,21 @@ namespace Forest.Tests
             samples = wrapper.SamplesReceived;
             yield return null;
             Assert.Equal(samples, wrapper.SamplesReceived);
+
+            // with nobody listening to the SDK's events, going on air still feeds the game's audio, and stopping ends it
+            UnityEngine.Object.Destroy(VeldaNixManager.instance.gameObject);
+            yield return null;
+            sdk.ShowPublishView("test", "", null);
+            yield return new Until(() => sdk.Publisher != null);
+            sdk.Publisher.StartPublishing();
+            yield return new Until(() => sdk.Publisher.IsPublishing);
+            samples = wrapper.SamplesReceived;
+            yield return null;
+            Assert.True(wrapper.SamplesReceived > samples);
+            sdk.Publisher.StopPublishing();
+            samples = wrapper.SamplesReceived;
+            yield return null;
+            Assert.Equal(samples, wrapper.SamplesReceived);
         }
 
         [Fact]

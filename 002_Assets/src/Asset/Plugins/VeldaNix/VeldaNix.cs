@@ -876,9 +876,9 @@ public class VeldaNix : MonoBehaviour
 	{
 		if( StartedPublishing != null ){
 			StartedPublishing();
-			ActivateAudio(true);
-			ActivateVideo(true);
 		}
+		ActivateAudio(true);
+		ActivateVideo(true);
 	}
 	
 	void VeldaNixDidFinishPublishing()
@@ -886,17 +886,17 @@ public class VeldaNix : MonoBehaviour
 		implementation.FinishPublishing();
 		if( StoppedPublishing != null ){
 			StoppedPublishing();
-			ActivateAudio(false);
-			ActivateVideo(false);
 		}
+		ActivateAudio(false);
+		ActivateVideo(false);
 	}
 	
 	void VeldaNixDidPausePublishing()
 	{
 		if( PausedPublishing != null ){
 			PausedPublishing();
-			ActivateAudio(false);
 		}
+		ActivateAudio(false);
 	}
 	
 	void VeldaNixDidBeginWaitingForPublishing()

@@ -26,7 +26,7 @@ public class VeldaNixAudioAndroid : MonoBehaviour {
     /// </summary>
     void Start() {
         // チャンネル数は現在の再生出力に応じた数を設定する
-        channels = (AudioSettings.speakerMode == AudioSpeakerMode.Stereo) ? 2 : 1;
+        channels = (AudioSettings.speakerMode == AudioSpeakerMode.Mono) ? 1 : 2;
         audioData = new float[2][];
     }
 

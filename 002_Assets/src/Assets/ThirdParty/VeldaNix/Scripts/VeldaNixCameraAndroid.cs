@@ -243,6 +243,6 @@ internal class VeldaNixCameraAndroid : VeldaNixCamera {
     /// マイクの認可状態を確認して、必要に応じて認可画面を表示します。
     /// </summary>
     public override bool CheckMicrophoneRecordingPermission() {
-        return IsVideoRecordingSupported;
+        return IsAudioRecordingSupported;
     }
 }

@@ -125,7 +125,7 @@ public class VeldaNixImplementationAndroid : VeldaNix.Implementation {
             this.unityWrapper.Call<bool>("showPublishMenu");
         });
 
-        return false;
+        return true;
     }
     
     /// <summary>

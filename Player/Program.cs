@@ -99,7 +99,8 @@ namespace Forest.Player
                     else if (!ScreenText.Tap(rest) && !ScreenText.Shows(rest)) { Console.WriteLine("nothing to tap: " + rest); }
                     return true;
                 case "drag":
-                    var p = words.Skip(1).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
+                    var p = words.Skip(1).Select(w => { float v; return float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : float.NaN; }).ToArray();
+                    if (p.Length != 4 || p.Any(float.IsNaN)) { Console.WriteLine("drag takes four numbers: " + rest); return true; }
                     EngineHost.Touch(new Vector2(p[0], p[1]), new Vector2(p[2], p[3]));
                     return true;
                 case "type":

@@ -1016,6 +1016,7 @@ namespace Forest {
             ++newCount;
           } else {
             if (oldActive && onRemove != null) onRemove((ConditionMask)(1 << i));
+            if (oldActive && Removed != null) Removed((ConditionMask)(1 << i));
             if (cond.IsFinished) list[i] = null;
           }
         }

@@ -80,7 +80,7 @@ namespace Priratix
                     defaultValue = (bool) defaultValueNode;
                 }
                 else if (defaultValueNode.IsInt || defaultValueNode.IsLong) {
-                    defaultValue = (int) defaultValueNode;
+                    defaultValue = defaultValueNode.IsInt ? (object) (int) defaultValueNode : (long) defaultValueNode;
                 }
                 else if (defaultValueNode.IsDouble) {
                     defaultValue = (float) defaultValueNode;

@@ -89,7 +89,7 @@ namespace Priratix
         public static string ToRichText(this IEnumerable<Token> self, params string[] macroParameters)
         {
             var buf = new StringBuilder();
-            bool colorUnsetFlag = false;
+            int colorOpenCount = 0;
             foreach (var token in self) {
                 if (token is PlainTextToken) {
                     var tok = (PlainTextToken) token;
@@ -114,19 +114,19 @@ namespace Priratix
                     buf.Append("<color=");
                     buf.Append(ColorToString(tok.Color));
                     buf.Append(">");
-                    colorUnsetFlag = true;
+                    ++colorOpenCount;
                 }
                 else if (token is ColorChangeCloseToken) {
-                    if (colorUnsetFlag) {
+                    if (0 < colorOpenCount) {
                         buf.Append("</color>");
+                        --colorOpenCount;
                     }
-                    colorUnsetFlag = false;
                 }
                 else {
                     // 無視.
                 }
             }
-            if (colorUnsetFlag) {
+            for (; 0 < colorOpenCount; --colorOpenCount) {
                 buf.Append("</color>");
             }
             return buf.ToString();

@@ -644,7 +644,7 @@ namespace Forest
                 materialProperty.AddFloat("_EmissionScale", 0f);
             }
             
-            if (this.color.a < 1f)
+            if (color.a < 1f)
             {
                 renderer.sharedMaterial = this.transparentMaterial;
             }

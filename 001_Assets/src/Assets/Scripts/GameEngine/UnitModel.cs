@@ -580,6 +580,7 @@ namespace Forest
         private ConditionKind GetNextCondition(ConditionKind? kind)
         {
             ConditionMask mask = unit.Conditions.ActiveMask;
+            mask &= ~(ConditionMask)0xF8;
             int condKindCount = 17;
             ConditionKind nextCond = kind == null ? default(ConditionKind) : kind.Value;
 

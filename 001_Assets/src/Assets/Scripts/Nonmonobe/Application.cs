@@ -152,8 +152,9 @@ namespace Priratix
                 WritexExceptionLog(ex);
                 error = true;
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                WritexExceptionLog(ex);
                 error = true;
             }
 

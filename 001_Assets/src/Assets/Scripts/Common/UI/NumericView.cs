@@ -153,6 +153,9 @@ namespace Forest
 		public float width {
 			get {
 				UpdateView();
+				if (m_spriteTable == null) {
+					return 0.0f;
+				}
 
 				float result = 0.0f;
 				foreach (var sprite in m_spriteTable)

@@ -598,15 +598,17 @@ namespace Forest
     public static class UnitPropertySheetExtension
     {
         private static Dictionary<string, UnitProperty> shortNameDict;
+        private static PropertySheet<string, UnitProperty> shortNameSheet;
 
         /// <summary>
         /// ShortName で検索
         /// </summary>
         public static UnitProperty FindByShortName(this PropertySheet<string, UnitProperty> self, string shortName)
         {
-            if (shortNameDict == null)
+            if (shortNameDict == null || shortNameSheet != self)
             {
                 shortNameDict = self.Records.ToDictionary(u => u.shortName);
+                shortNameSheet = self;
             }
 
             UnitProperty ret = null;

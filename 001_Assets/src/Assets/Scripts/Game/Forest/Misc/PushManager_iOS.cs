@@ -68,7 +68,7 @@ public class PushManager : MonoBehaviour
         {
             if (e0 != null)
             {
-                this.message = "#####failed to RegisterPush : " + pushToken;
+                this.ShowException("failed to RegisterPush : " + pushToken, e0);
                 return;
             }
             else
@@ -124,6 +124,7 @@ public class PushManager : MonoBehaviour
         KiiObject obj = appMessage.KiiObject;
         obj.Refresh(delegate (KiiObject newObj, System.Exception e)
         {
+            if (e != null) { this.ShowException("Failed to refresh the pushed object", e); return; }
             this.message += "#####payload=" + newObj.GetString("payload");
         }
         );

@@ -141,7 +141,7 @@ namespace Priratix
         /// </summary>
         private void AppendAudioClip(string key, Parameter parameter = null)
         {
-            if (0 < this.audioClips.Where(item => item.Key == key).Count())
+            if (this.audioClips.ContainsKey(key))
             {
                 return;
             }

@@ -541,8 +541,8 @@ namespace Forest {
         baseStatus.Atk = 1;
         baseStatus.Def = 1;
         baseStatus.MDef = 1;
-        baseStatus.AtkSpan = (float)1;
-        baseStatus.Speed = (float)1;
+        baseStatus.AtkSpan = 1f;
+        baseStatus.Speed = 1f;
         baseStatus.AttackTarget = UnitCategoryMask.Enemy;
         baseStatus.AttackRange = CellRange.Front;
         baseStatus.AttackHeight = CellHeight.Full;
@@ -726,13 +726,13 @@ namespace Forest {
           Attack();
           break;
         case UnitActionKind.CounterOneThird:
-          GameView.Instance.AttackEffectManager.Play(GameView.Instance.OwnerScene, this, attacker.Location, PropertyManager.Instance.AttackPropertySheet.Records[action.cookie], 1.0f, false, Utility.Clamp(damage / 3, 1, 9999), true);
+          GameView.Instance.AttackEffectManager.Play(GameView.Instance.OwnerScene, this, attacker.Location, PropertyManager.Instance.AttackPropertySheet.Records[action.cookie], 1.0f, false, Utility.Clamp(damage / 3, 1, DamageCalculator.MaxDamage), true);
           break;
         case UnitActionKind.CounterHalf:
-          GameView.Instance.AttackEffectManager.Play(GameView.Instance.OwnerScene, this, attacker.Location, PropertyManager.Instance.AttackPropertySheet.Records[action.cookie], 1.0f, false, Utility.Clamp(damage / 2, 1, 9999), true);
+          GameView.Instance.AttackEffectManager.Play(GameView.Instance.OwnerScene, this, attacker.Location, PropertyManager.Instance.AttackPropertySheet.Records[action.cookie], 1.0f, false, Utility.Clamp(damage / 2, 1, DamageCalculator.MaxDamage), true);
           break;
         case UnitActionKind.CounterOne:
-          GameView.Instance.AttackEffectManager.Play(GameView.Instance.OwnerScene, this, attacker.Location, PropertyManager.Instance.AttackPropertySheet.Records[action.cookie], 1.0f, false, Utility.Clamp(damage, 1, 9999), true);
+          GameView.Instance.AttackEffectManager.Play(GameView.Instance.OwnerScene, this, attacker.Location, PropertyManager.Instance.AttackPropertySheet.Records[action.cookie], 1.0f, false, Utility.Clamp(damage, 1, DamageCalculator.MaxDamage), true);
           break;
       }
     }

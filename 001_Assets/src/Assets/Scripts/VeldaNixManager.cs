@@ -105,7 +105,7 @@ namespace Forest
 			smallCameraSize = Math.Min(Screen.width, Screen.height) * 0.14f;
 			bigCameraSize = Math.Min(Screen.width, Screen.height) * 0.9f;
 			currentMenu = Menu.Main;
-			currentFeatures = (VeldaNixFeatures)(object)Resources.Load("VeldaNixFeatures");
+			currentFeatures = (VeldaNixFeatures)Resources.Load("VeldaNixFeatures");
 			backgroundTexture = Resources.Load("nico_back") as Texture2D;
 			currentUser = VeldaNix.SharedInstance.CurrentUser;
 			VeldaNix.SharedInstance.FramesPerSecond = FramesPerSecond;

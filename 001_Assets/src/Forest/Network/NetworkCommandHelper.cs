@@ -34,7 +34,7 @@ namespace Forest {
             // パーティに欠損があるなら補正する
             var manager = UserDataManager.Instance;
             foreach(var party in manager.Parties) {
-                for(int i = 0; i < 8; ++i) {
+                for(int i = 0; i < PartyInfo.NumberOfMembers; ++i) {
                     if(!manager.Units.ContainsKey(party.Members[i])) {
                         party.Reset();
                         break;

@@ -280,7 +280,7 @@ namespace Forest
 			scoreSheet.Result = result;
 			scoreSheet.StarMask = starMask;
 
-			for(int i = 0; i < 8; ++i)
+			for(int i = 0; i < Party.NumberOfMembers; ++i)
 			{
 				scoreSheet.Units[i].IsDead = party.Members[i].IsDead;
 			}

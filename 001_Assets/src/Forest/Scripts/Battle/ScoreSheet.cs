@@ -238,7 +238,7 @@ namespace Forest
 
 		private LevelClearInfo prevClearInfo;	// 一つ前のクリア情報
 
-		private UnitScoreData[] units = new UnitScoreData[8];	// ユニット情報
+		private UnitScoreData[] units = new UnitScoreData[Party.NumberOfMembers];	// ユニット情報
 
 		/// <summary>
 		/// コンストラクタ
@@ -254,7 +254,7 @@ namespace Forest
 			this.bonusBoost = bonusBoost;
 
 			// ユニット情報
-			for (var i = 0; i < 8; i++)
+			for (var i = 0; i < Party.NumberOfMembers; i++)
 			{
 				var member = party.Members[i];
 				if (member != null)

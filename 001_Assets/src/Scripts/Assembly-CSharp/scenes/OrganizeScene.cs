@@ -394,7 +394,7 @@ namespace Forest
             {
                 return false;
             }
-            for (int i = 0; i < 8; ++i)
+            for (int i = 0; i < Party.NumberOfMembers; ++i)
             {
                 var member = party.Members[i];
                 if (member.Property.Class.symbol != "princess")
@@ -639,8 +639,8 @@ namespace Forest
         {
             if (modelViewers == null)
             {
-                modelViewers = new List<UnitModelViewer>(8);
-                for (var i = 0; i < 8; ++i)
+                modelViewers = new List<UnitModelViewer>(Party.NumberOfMembers);
+                for (var i = 0; i < Party.NumberOfMembers; ++i)
                 {
                     var child = partyOrganizer.transform.FindChild("panel_" + i);
                     modelViewers.Add(child.GetComponent<UnitModelViewer>());
@@ -651,10 +651,10 @@ namespace Forest
             {
                 var viewLoad = LoadAsset<GameObject>("ui/party_organize", "UnitLevel");
                 yield return viewLoad;
-                huds = new List<NumericView>(8);
+                huds = new List<NumericView>(Party.NumberOfMembers);
                 levelViewRoot = CreateGameObject(GlobalView.Instance.UIRoot, "levelView");
                 levelViewRoot.transform.SetAsFirstSibling();
-                for (var i = 0; i < 8; ++i)
+                for (var i = 0; i < Party.NumberOfMembers; ++i)
                 {
                     var unitLevelView = InstantiateGameObject(viewLoad.Result, levelViewRoot, "LevelView");
                     huds.Add(unitLevelView.GetComponent<NumericView>());
@@ -665,7 +665,7 @@ namespace Forest
 
         private void UpdateLevelView()
         {
-            for (var i = 0; i < 8; ++i)
+            for (var i = 0; i < Party.NumberOfMembers; ++i)
             {
                 var clientPoint = modelViewers[i].transform.position;
                 var screenPoint = GlobalView.WorldToScreenPoint(clientPoint);

@@ -97,8 +97,8 @@ namespace Forest
 				animators[i] = transform.FindChild("window_result/message_plate/oya" + (i + 1)).GetChild(0).GetComponent<Animator>();
 			}
 			
-			units = new UnitResult[8];
-			for(int i = 0; i < 8; i ++)
+			units = new UnitResult[Party.NumberOfMembers];
+			for(int i = 0; i < Party.NumberOfMembers; i ++)
 			{
 				var prefabRef = transform.FindChild("parts_result_0" + (i + 1)).GetComponent<PrefabReference>();
 				units[i] = (UnitResult)prefabRef.GetSpecializationComponent();
@@ -170,7 +170,7 @@ namespace Forest
 			
 			var seHandle = SoundManager.Instance.PlaySE("get_exp");
 			var actions = new LinkedList<ICancelableAction>();
-			for(int i = 0; i < 8; i ++)
+			for(int i = 0; i < Party.NumberOfMembers; i ++)
 			{
 				actions.AddLast(units[i].SupplyExp());
 			}

@@ -41,7 +41,7 @@ namespace Forest
                     loader = scene.LoadAssetBundles( timeout, assetBundles );
                     yield return loader;
                     if( loader.Result == HttpResult.Success ) break;
-                    yield return MessageDialog.OpenHoge( "サーバに接続できませんでした。\n電波状態の良いところで\nリトライしてください。", "リトライ" );
+                    yield return MessageDialog.OpenRawMessage( "サーバに接続できませんでした。\n電波状態の良いところで\nリトライしてください。", "リトライ" );
                 }
             }
         }

@@ -106,7 +106,7 @@ namespace Forest
 		/// <summary>
 		/// メッセージシートを使わずに, 文とボタン 1 つを表示する.
 		/// </summary>
-		public static IAction OpenHoge(string rawMessage, string buttonCaption)
+		public static IAction OpenRawMessage(string rawMessage, string buttonCaption)
 		{
 			var dialog = Instance;
 			dialog.Show(rawMessage, new List<string> { buttonCaption });

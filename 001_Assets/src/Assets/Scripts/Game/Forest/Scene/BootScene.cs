@@ -45,7 +45,7 @@ namespace Forest
                 {
                     break;
                 }
-                yield return MessageDialog.OpenHoge("サーバに接続できませんでした。\n電波状態の良いところで\nリトライしてください。", "リトライ");
+                yield return MessageDialog.OpenRawMessage("サーバに接続できませんでした。\n電波状態の良いところで\nリトライしてください。", "リトライ");
             }
 
             // アセットバンドルマネージャの初期化
@@ -58,7 +58,7 @@ namespace Forest
                 {
                     break;
                 }
-                yield return MessageDialog.OpenHoge("サーバに接続できませんでした。\n電波状態の良いところで\nリトライしてください。", "リトライ");
+                yield return MessageDialog.OpenRawMessage("サーバに接続できませんでした。\n電波状態の良いところで\nリトライしてください。", "リトライ");
             }
 
             forestApp.CurrentLanguage = language;

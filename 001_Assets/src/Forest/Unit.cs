@@ -513,10 +513,8 @@ namespace Forest {
     protected virtual IEnumerable<Priratix.Location> GetAttackTargets(out Direction dir) {
       dir = Direction;
       var atkRange = Status.AttackRange;
-      IEnumerable<Priratix.Location> targets = null;
       // 範囲フィルタ
-      targets = RangeFilter.Filter(this, Direction, atkRange);
-      return targets;
+      return RangeFilter.Filter(this, Direction, atkRange);
     }
 
     /// <summary>座標を設定します.</summary>

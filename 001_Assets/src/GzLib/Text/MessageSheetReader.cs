@@ -164,14 +164,14 @@ namespace Priratix
         private static Color ReadColor(string str)
         {
             if (str.Length == 6) {
-                uint xrgb = (uint) UInt32.Parse(str, NumberStyles.HexNumber);
+                uint xrgb = UInt32.Parse(str, NumberStyles.HexNumber);
                 byte r = (byte)((xrgb >> 16) & 0xff);
                 byte g = (byte)((xrgb >>  8) & 0xff);
                 byte b = (byte)((xrgb >>  0) & 0xff);
                 return new Color(r / 255f, g / 255f, b / 255f);
             }
             else if (str.Length == 8) {
-                uint xrgba = (uint) UInt32.Parse(str, NumberStyles.HexNumber);
+                uint xrgba = UInt32.Parse(str, NumberStyles.HexNumber);
                 byte r = (byte)((xrgba >> 24) & 0xff);
                 byte g = (byte)((xrgba >> 16) & 0xff);
                 byte b = (byte)((xrgba >>  8) & 0xff);

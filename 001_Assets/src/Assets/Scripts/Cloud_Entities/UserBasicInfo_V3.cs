@@ -367,7 +367,7 @@ public class UserBasicInfo
     public bool GetEventFlag(EventFlags index)
     {
         int wordNo = (int)index / 32;
-		int mask = 1 << (int)((int)index % 32);
+		int mask = 1 << ((int)index % 32);
 
 		int flag = this.eventFlags[wordNo];
 

@@ -94,7 +94,7 @@ namespace Forest {
 		yield return load;
 
 		for (int i = 0; i < Party.NumberOfMembers; ++i) {
-			var go = ownerScene.InstantiateGameObject(load.Result, memberHUDs, "memberHUD");
+			ownerScene.InstantiateGameObject(load.Result, memberHUDs, "memberHUD");
 		}
 	}
 

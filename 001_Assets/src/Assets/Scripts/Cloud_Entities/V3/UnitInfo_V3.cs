@@ -251,7 +251,7 @@ public class UnitInfo
     {
         if (this.symbol == null) return;
         var maxExp = LevelCalculator.CalcNeadedExp(this.MaxLevel);
-        this.exp = Utility.Clamp((int)exp, 0, maxExp);
+        this.exp = Utility.Clamp(exp, 0, maxExp);
 
         int level = LevelCalculator.CalcLevel(this.exp);
         this.status.level = level;
@@ -268,7 +268,7 @@ public class UnitInfo
     {
         if (this.symbol == null) return;
 
-        level = Utility.Clamp((int)level, 1, this.MaxLevel);
+        level = Utility.Clamp(level, 1, this.MaxLevel);
         var calcExp = LevelCalculator.CalcNeadedExp(level);
 
         this.Exp = calcExp;

@@ -74,7 +74,7 @@ namespace Forest
 			
 			if(Input.GetMouseButtonDown(0))
 			{
-				RaycastHit hit = default(RaycastHit);
+				RaycastHit hit;
 				var ray = camera.ScreenPointToRay(Input.mousePosition);
 				if(Physics.Raycast(ray, out hit))
 				{

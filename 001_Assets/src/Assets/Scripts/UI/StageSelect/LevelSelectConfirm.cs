@@ -123,7 +123,7 @@ namespace Forest
 				var layout = prefab.GetComponent<LayoutElement>();
 				behavior.StarView = false;
 				behavior.JemCount = q.jems[i];
-				behavior.IsAcquired = (star & (1 << (int)i)) != 0;
+				behavior.IsAcquired = (star & (1 << i)) != 0;
 				// ユニット獲得情報
 				var isUnitGetting = i == (int)Difficulty.Hell && q.Treasure != null;
 				behavior.UnitGettingView.SetActive(isUnitGetting);

@@ -345,10 +345,10 @@ class VeldaNixPublisherAndroid : VeldaNixPublisher {
 		get {
 			AndroidJavaObject rect = publishWrapperObject.Call<AndroidJavaObject>("getCommentStageRect");
 			return new Rect() {
-				x = (float)rect.Get<int>("left"),
-				y = (float)rect.Get<int>("top"),
-				width = (float)rect.Call<int>("width"),
-				height = (float)rect.Call<int>("height"),
+				x = rect.Get<int>("left"),
+				y = rect.Get<int>("top"),
+				width = rect.Call<int>("width"),
+				height = rect.Call<int>("height"),
 			};
 		}
 		set {

@@ -122,28 +122,43 @@ namespace Forest.Tests
             foreach (var step in TestHost.AsMainScene(scene)) { yield return step; }
             var unit = UserDataManager.Instance.Units["swordman"];
             unit.Awakeness = 1;
-            var shown = new string[1];
+            var shown = new string[3];
             new CoroutineProcessor(Awaken(shown));
             yield return new UnitAwakeScene(unit);
             Assert.Equal(unit.Property.name, shown[0]);
+            // each screen's tweet: the awakening's power-up, the gain of an awakened unit its awakening
+            Assert.Equal(MessageManager.Instance.Messages["tweet_powerup"].Texts[0].Tokens.ToPlainText(unit.Property.name), shown[1]);
 
-            new CoroutineProcessor(Gain());
+            new CoroutineProcessor(Gain(shown));
             yield return new UnitGainScene(unit);
             Assert.False(Shows("menu_get_unit/button_next"));
+            Assert.Equal(MessageManager.Instance.Messages["tweet_gradeup"].Texts[0].Tokens.ToPlainText(unit.Property.name), shown[2]);
         }
 
         static System.Collections.Generic.IEnumerable<IAction> Awaken(string[] shown)
         {
             yield return new Until(() => Shows("menu_awakening/button_next"));
             shown[0] = TextOf("unit_parameters/window/name");
+            foreach (var step in Tweet("menu_awakening/tweet/tweet_button", shown, 1)) { yield return step; }
             foreach (var step in TestHost.TapWhenShown("menu_awakening/button_next")) { yield return step; }
         }
 
-        static System.Collections.Generic.IEnumerable<IAction> Gain()
+        static System.Collections.Generic.IEnumerable<IAction> Gain(string[] shown)
         {
             yield return new Until(() => Shows("gacha/guide"));
             EngineHost.Touch(new Vector2(320f, 500f), new Vector2(320f, 500f));
+            foreach (var step in Tweet("menu_get_unit/tweet/tweet_button_gacha", shown, 2)) { yield return step; }
             foreach (var step in TestHost.TapWhenShown("menu_get_unit/button_next")) { yield return step; }
+        }
+
+        /// <summary>Taps a tweet button and keeps the text that its share intent posts.</summary>
+        static System.Collections.Generic.IEnumerable<IAction> Tweet(string button, string[] shared, int index)
+        {
+            var intents = NativeAndroid.UnityPlayer.currentActivity.StartedIntents;
+            var before = intents.Count;
+            foreach (var step in TestHost.TapWhenShown(button)) { yield return step; }
+            yield return new Until(() => intents.Count > before);
+            shared[index] = (string)((NativeAndroid.Intent)intents.Last().Extras["android.intent.extra.INTENT"]).Extras["android.intent.extra.TEXT"];
         }
     }
 }
